@@ -1,6 +1,7 @@
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Web.Http;
 using System.Data.SqlClient;
@@ -12,7 +13,7 @@ using System.Collections.Generic;
 
 namespace WebApplication2.Controllers
 {
-    public class MyController : ApiController
+    public partial class MyController : ApiController
     {
         [HttpPost]
         public string orderinsert1([FromBody]List<WebApplication2.Models.Order> ord)
@@ -22,7 +23,7 @@ namespace WebApplication2.Controllers
             SqlConnection conn = new SqlConnection();
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 string sautadate, sautadate1;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -14,7 +15,7 @@ using iTextSharp.text.pdf;
 
 namespace WebApplication2.Controllers
 {
-    public class MyController : ApiController
+    public partial class MyController : ApiController
     {
         [HttpPost]
         public IEnumerable<Whatsappdeta> orderinsert2([FromBody] List<Order> ord)
@@ -28,7 +29,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool m3 = false;
-                dc.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                dc.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = dc;
                 dc.Open();
 

@@ -1,6 +1,7 @@
 namespace WebApplication2.Controllers
 {
     using System;
+    using System.Configuration;
     using System.Collections.Generic;
     using System.Data;
     using System.Data.SqlClient;
@@ -8,7 +9,7 @@ namespace WebApplication2.Controllers
     using System.Web.Http;
     using WebApplication2.Models;
 
-    public class MyController :  ApiController
+    public partial class MyController :  ApiController
     {
 
         [HttpGet]
@@ -23,7 +24,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=orderdb; User Id=orderuser; Password=<password>";
+                myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
                 myCommand.Connection = myConnection;
 
                 string gt = "(SELECT sum(convert(float,amt)) FROM order_master where oid=om.oid)";
@@ -72,7 +73,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=orderdb; User Id=orderuser; Password=<password>";
+                myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
                 myCommand.Connection = myConnection;
 
                 sqry = "SELECT om.pid, om.qty, om.price, om.amt, pm.Productname FROM order_master om, Productmaster pm where pm.pid=om.pid and  om.oid=@ono" ;
@@ -120,7 +121,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=orderdb; User Id=orderuser; Password=<password>";
+                myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
                 myCommand.Connection = myConnection;
 
                 sqry = "SELECT * FROM vendor_master where vid=@vid";
@@ -160,7 +161,7 @@ namespace WebApplication2.Controllers
             List<Myclass> li = new List<Myclass>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=orderdb; User Id=orderuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
             myCommand.CommandText = "update vendor_master set vname=@a, address=@b where vid=@c";
@@ -186,7 +187,7 @@ namespace WebApplication2.Controllers
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
 
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=orderdb; User Id=orderuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
 
@@ -212,7 +213,7 @@ namespace WebApplication2.Controllers
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
 
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=orderdb; User Id=orderuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
 
@@ -234,7 +235,7 @@ namespace WebApplication2.Controllers
             SqlConnection myConnection = new SqlConnection();
             string ineno="1";
 
-          myConnection.ConnectionString = "Data source = 203.0.113.20; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+          myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
             myCommand.Connection = myConnection;
             myConnection.Open();
@@ -285,7 +286,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+                myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
                 myCommand.Connection = myConnection;
 
                 sqry = "SELECT PA_NO, PA_NAME, PA_Address from account_master  where PA_NAME like '%' + @crieteria + '%'";
@@ -331,7 +332,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+                myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
                 myCommand.Connection = myConnection;
 
                 sqry = "SELECT * from account_master  where PA_NO like '%' + @pano + '%'";
@@ -378,7 +379,7 @@ namespace WebApplication2.Controllers
             List<Myclass> li = new List<Myclass>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
             int nn = 1;
@@ -419,7 +420,7 @@ namespace WebApplication2.Controllers
             List<Myclass> li = new List<Myclass>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
 
@@ -462,7 +463,7 @@ namespace WebApplication2.Controllers
             List<Myclass> li = new List<Myclass>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
 
@@ -488,7 +489,7 @@ namespace WebApplication2.Controllers
             List<Myclass> li = new List<Myclass>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
             int nn = 1;
@@ -531,7 +532,7 @@ namespace WebApplication2.Controllers
             List<Myclass> li = new List<Myclass>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            myConnection.ConnectionString = "Data source = 203.0.113.10; initial catalog=accountsdb; User Id=accountsuser; Password=<password>";
+            myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
             myConnection.Open();
             int nn = 1;

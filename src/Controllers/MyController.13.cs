@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -11,7 +12,7 @@ using WebApplication2.Models;
 using System.Net.Http.Headers;
 namespace WebApplication2.Controllers
 {
-    public class MyController : ApiController
+    public partial class MyController : ApiController
     {
         [HttpGet]
         public IEnumerable<Myclass> achistory(string pa_no, string det,string det1)
@@ -19,7 +20,7 @@ namespace WebApplication2.Controllers
             List<Myclass> emp = new List<Myclass>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
-            con.ConnectionString = "Data source = 203.0.113.10; initial catalog=obvirixledger; User Id=obvirixledger; Password=<password>";
+            con.ConnectionString = ConfigurationManager.ConnectionStrings["obvirixledger"].ConnectionString;
             cmd.Connection = con;
             con.Open();
             int cnt = 1;
@@ -98,7 +99,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool rec = false;
-                con.ConnectionString = "Data source = 203.0.113.11; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 string st;
@@ -150,7 +151,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool rec = false;
-                con.ConnectionString = "Data source = 203.0.113.11; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 string prc1, prc2, wt1, wt2;
@@ -219,7 +220,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool rec = false;
-                con.ConnectionString = "Data source = 203.0.113.11; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 string st;
@@ -265,7 +266,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool rec = false;
-                con.ConnectionString = "Data source = 203.0.113.11; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 var istTimeZone = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -343,7 +344,7 @@ namespace WebApplication2.Controllers
             try
             {
               
-                con.ConnectionString = "Data source = 203.0.113.11; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 string pd = "";

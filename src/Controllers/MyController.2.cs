@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace WebApplication2.Controllers
 {
 
     
-    public class MyController : ApiController
+    public partial class MyController : ApiController
     {
         [HttpGet]
         public IEnumerable<Trip_Deatails> acccatdetails()
@@ -24,7 +25,7 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=quareto;User Id=quareto;Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["quareto"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
@@ -58,13 +59,13 @@ namespace WebApplication2.Controllers
         {
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=quareto;User Id=quareto;Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["quareto"].ConnectionString);
 
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             try
             {
-                cn.ConnectionString = "Data source = 203.0.113.10; initial catalog=quareto;User Id=quareto;Password=<password>";
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
                 
                 cmd.Connection = cn;
                 cn.Open();
@@ -149,7 +150,7 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=quareto;User Id=quareto;Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["quareto"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false; string tno="";double adv = 0;
@@ -200,10 +201,10 @@ namespace WebApplication2.Controllers
         {
             List<Trip_Deatails> columnsList = new List<Trip_Deatails>();
             //Uploading the file
-            String server = "ftp://203.0.113.10/";
+            String server = ConfigurationManager.AppSettings["FtpServer"];
 
             //Assigning the url of the imae to a string
-            String url = "https://firebasestorage.googleapis.com/v0/b/mibera.appspot.com/o/ttimg"+tno+".jpg?alt=media";
+            String url = ConfigurationManager.AppSettings["FileStorageUrl"] + "ttimg"+tno+".jpg?alt=media";
 
             //Creating the instances of webClient and webRequest
             WebClient wc = new WebClient();
@@ -236,7 +237,7 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=quareto;User Id=quareto;Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["quareto"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false; string tno = "";double adv=0;
@@ -289,14 +290,14 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
 
             try
             {
-                cn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
                 cmd.Connection = cn;
                 da = new SqlDataAdapter("SELECT * FROM party_master where (PA_NAME like '%' + @s + '%' or PA_NO like '%' + @s + '%') and compid=@c and (actype='Sale' or actype='Both') order by PA_NAME", cn);
@@ -327,14 +328,14 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
 
             try
             {
-                cn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
                 cmd.Connection = cn;
                 da = new SqlDataAdapter("SELECT * FROM party_master where (PA_NAME like '%' + @s + '%' or PA_NO like '%' + @s + '%') and compid=@c and (actype='Purchase' or actype='Both') order by PA_NAME", cn);
@@ -365,14 +366,14 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
 
             try
             {
-                cn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
                 cmd.Connection = cn;
                 da = new SqlDataAdapter("SELECT * FROM party_master where  compid=@c and (actype='Purchase' or actype='Both') order by PA_NAME", cn);
@@ -402,14 +403,14 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
 
             try
             {
-                cn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
                 cmd.Connection = cn;
                 string query;
@@ -443,14 +444,14 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
 
-            SqlConnection cn = new SqlConnection("Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>");
+            SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString);
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
 
             try
             {
-                cn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                cn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 
                 cmd.Connection = cn;
                 cn.Open();

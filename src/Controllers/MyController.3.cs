@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -22,7 +23,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=<user>; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
 
@@ -93,7 +94,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=<user>; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -178,7 +179,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=<user>; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -272,7 +273,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=<user>; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 string bno1 = "";
@@ -412,7 +413,7 @@ namespace WebApplication2.Controllers
 
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=<user>; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 string bno1 = "";

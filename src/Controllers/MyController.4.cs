@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net.Http;
 using System.Web.Http;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ namespace WebApplication2.Controllers
             bool st = false;
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -79,7 +80,7 @@ namespace WebApplication2.Controllers
             bool st = false;
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -136,7 +137,7 @@ namespace WebApplication2.Controllers
             System.Data.DataSet ds = new System.Data.DataSet();
             int i = 0;
             bool st = false;
-            conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+            conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
             cmd.Connection = conn;
             conn.Open();
             TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -234,7 +235,7 @@ namespace WebApplication2.Controllers
             System.Data.DataSet ds = new System.Data.DataSet();
             int i = 0;
             bool st = false;
-            conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+            conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
             cmd.Connection = conn;
             conn.Open();
             TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
@@ -282,7 +283,7 @@ namespace WebApplication2.Controllers
             bool st = false;
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
 
                 string pano = "Select sid  from item_ledger where pid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
@@ -320,7 +321,7 @@ namespace WebApplication2.Controllers
             bool st = false;
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
 
                 string pano = "Select pid  from item_ledger where sid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
@@ -358,7 +359,7 @@ namespace WebApplication2.Controllers
             bool st = false;
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 string sono = "Select distinct opno  from sale_register where pano=@opano  and compid=@compid  and tno NOT IN(select ono from tot_bill)";
@@ -428,7 +429,7 @@ namespace WebApplication2.Controllers
             bool st = false;
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=app_user; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
                 string sono = "Select distinct pano  from sale_register where opno=@opano  and compid=@compid  and tno NOT IN(select ono from tot_bill)";

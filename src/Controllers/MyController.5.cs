@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -24,7 +25,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
 
@@ -116,7 +117,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
 
@@ -213,7 +214,7 @@ namespace WebApplication2.Controllers
             localServerTime = System.TimeZoneInfo.ConvertTime(System.DateTime.Now, INDIAN_ZONE);
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
 
@@ -303,7 +304,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
 
@@ -344,7 +345,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             try
             {
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
                 conn.Open();
 

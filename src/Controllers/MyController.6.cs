@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -30,7 +31,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 DateTime ymd;
@@ -92,7 +93,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             int i = 0;
             bool chk = false;
-            con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+            con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
             cmd.Connection = con;
             con.Open();
             DateTime ymd;
@@ -137,7 +138,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 DateTime ymd;
@@ -248,7 +249,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 DateTime ymd;
@@ -382,7 +383,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 DateTime ymd;
@@ -537,7 +538,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
 
 
@@ -578,7 +579,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
 
 
@@ -622,7 +623,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
 
 
@@ -664,7 +665,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=Brokers; Password=<password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
 
 

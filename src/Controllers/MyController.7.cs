@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -9,7 +10,7 @@ using WebApplication2.Models;
 
 namespace WebApplication2.Controllers
 {
-    public class MyController : ApiController
+    public partial class MyController : ApiController
     {
         [HttpGet]
 
@@ -24,7 +25,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser;Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
                 cmd.Connection = con;
 
                 string sql = "SELECT TOP  3 CONVERT(INT,Pid) AS PID , productname,pcode FROM productMAster ORDER BY CONVERT(INT,pid) desc";
@@ -77,7 +78,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 try
@@ -143,7 +144,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                 try
                 {
@@ -203,7 +204,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 try
@@ -297,7 +298,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                
 
@@ -383,7 +384,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
               
                 string sql = "SELECT * FROM Productmaster   order by Productname  OFFSET " + cnt + " ROWS FETCH NEXT 5 ROWS ONLY";
                 da = new SqlDataAdapter(sql, con);
@@ -436,7 +437,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 try
@@ -505,7 +506,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
             
@@ -571,7 +572,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser;Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
                 cmd.Connection = con;
                 cmd.Parameters.AddWithValue("@id", id ?? "");
                  con.Open();
@@ -831,7 +832,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool check = false;
-                con.ConnectionString = @"Data source = 203.0.113.10; initial catalog=shopdb; User Id=shopuser; Password=YOUR_PASSWORD";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["shopdb"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
                 int cnt=0;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -41,7 +42,7 @@ namespace WebApplication2.Controllers
                
                 Boolean updstatus = false;
 
-               con.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+               con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
                 cmd.Connection = con;
                 
@@ -112,7 +113,7 @@ namespace WebApplication2.Controllers
 
                 Boolean updstatus = false;
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
               
                 String oq = "SELECT * FROM Productmaster WHERE category  IN (SELECT id FROM CATEGORYmaSTER WHERE NAME like '%' + @crieteria + '%')  or Productname like '%' + @crieteria + '%'   order by Productname  OFFSET " + cnt + " ROWS FETCH NEXT 5 ROWS ONLY";
@@ -165,7 +166,7 @@ namespace WebApplication2.Controllers
             try
             {
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
                 cmd.Connection = con;
                 con.Open();
@@ -225,7 +226,7 @@ namespace WebApplication2.Controllers
 
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
-            con.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+            con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
             cmd.Connection = con;
 
@@ -327,7 +328,7 @@ namespace WebApplication2.Controllers
                     {
                         MailMessage mail = new MailMessage();
 
-                        SmtpClient SmtpServer = new SmtpClient("relay-hosting.secureserver.net");
+                        SmtpClient SmtpServer = new SmtpClient(ConfigurationManager.AppSettings["OtpSmtpHost"]);
 
                         mail.From = new MailAddress("support@store.example");
 
@@ -397,7 +398,7 @@ namespace WebApplication2.Controllers
             {
                 Boolean updstatus = false;
 
-                con.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
                 cmd.Connection = con;
                 con.Open();
@@ -463,7 +464,7 @@ namespace WebApplication2.Controllers
 
                 MailMessage mail = new MailMessage();
 
-                SmtpClient SmtpServer = new SmtpClient("mail.smtp2go.com");
+                SmtpClient SmtpServer = new SmtpClient(ConfigurationManager.AppSettings["EnquirySmtpHost"]);
 
                 mail.From = new MailAddress("info@store.example");
 
@@ -539,7 +540,7 @@ namespace WebApplication2.Controllers
 
                 updstatus = false;
 
-                de.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+                de.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
                 by.Connection = de;
                 de.Open();
@@ -637,7 +638,7 @@ namespace WebApplication2.Controllers
 
                 for (int ia = 1; ia <= 10; ia++)
                 {
-                    string img = "https://images.store.example/images/Product/" + pqr + "/" + ia.ToString() + ".jpg";
+                    string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Product/" + pqr + "/" + ia.ToString() + ".jpg";
                     
                     if (checkimg(img))
                     {
@@ -684,7 +685,7 @@ namespace WebApplication2.Controllers
 
                 updstatus = false;
 
-                de.ConnectionString = "Data source = 203.0.113.10; initial catalog=storedb; User Id=storeuser; Password=<db-password>";
+                de.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
                 by.Connection = de;
                 de.Open();
@@ -812,7 +813,7 @@ namespace WebApplication2.Controllers
 
                 for (int ia = 1; ia <= 10; ia++)
                 {
-                    string img = "https://images.store.example/images/Product/" + pqr + "/" + ia.ToString() + ".jpg";
+                    string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Product/" + pqr + "/" + ia.ToString() + ".jpg";
 
                     if (checkimg(img))
                     {
@@ -882,7 +883,7 @@ namespace WebApplication2.Controllers
 
             for (int ia = 1; ia <= 10; ia++)
             {
-                string img = "https://images.store.example/images/Banner/" + ia.ToString() + ".jpg";
+                string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Banner/" + ia.ToString() + ".jpg";
 
                 if (checkimg(img))
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -25,7 +26,7 @@ using iTextSharp.text.html.simpleparser;
 
 namespace WebApplication2.Controllers
 {
-    public class MyController : ApiController
+    public partial class MyController : ApiController
     {
         [HttpPost]
         public String orderinsert([FromBody]List<Order> ord)
@@ -39,7 +40,7 @@ namespace WebApplication2.Controllers
             {
 
                 bool fg = false;
-                connection3.ConnectionString = "Data source = 203.0.113.10; initial catalog=Brokers; User Id=<db-user>; Password=<db-password>";
+                connection3.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 com.Connection = connection3;
                 connection3.Open();
 

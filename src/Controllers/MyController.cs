@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -187,7 +188,7 @@ namespace WebApplication2.Controllers
             {
                 int k = 1;
                 bool valid = false;
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=taldelio; User Id=taldelio; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["taldelio"].ConnectionString;
                 myCmd.Connection = conn;
                 string cc;
                 cc = "SELECT * FROM CategoryMaster order by name";
@@ -225,7 +226,7 @@ namespace WebApplication2.Controllers
             {
                 int k = 1;
                 bool valid = false;
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=taldelio; User Id=taldelio; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["taldelio"].ConnectionString;
                 myCmd.Connection = conn;
                 string cc;
                 cc = "SELECT * FROM CategoryMaster order by name OFFSET @cnt ROWS FETCH NEXT 6 ROWS ONLY";
@@ -264,7 +265,7 @@ namespace WebApplication2.Controllers
             try
             {
                 bool valid = false;
-                conn.ConnectionString = "Data source = 203.0.113.10; initial catalog=taldelio; User Id=taldelio; Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["taldelio"].ConnectionString;
                 myCmd.Connection = conn;
                 string cc;
                 cc = "SELECT * FROM CategoryMaster where Category='Yes' order by convert(int,id) desc";
@@ -307,7 +308,7 @@ namespace WebApplication2.Controllers
                 string nm = "";
                 string uid = "";
                 string regid = "";
-                conn.ConnectionString = "Data source = 203.0.113.20; initial catalog=quareto;User Id=quareto;Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
                 myCmd.Connection = conn;
                 string cc;
                 cc = "SELECT uid, unm, pwd, bid, previlleges, nm from user_master where unm=@unm and pwd=@pwd";
@@ -357,7 +358,7 @@ namespace WebApplication2.Controllers
                 bool valid = false;
                 Order MyOrder = new Order();
                 
-                conn.ConnectionString = "Data source = 203.0.113.20; initial catalog=quareto;User Id=quareto;Password=YOUR_PASSWORD";
+                conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
                 myCmd.Connection = conn;
                 
                 conn.Open();
@@ -395,7 +396,7 @@ namespace WebApplication2.Controllers
             todt = todt.Replace(@".", "");
             Order MyOrder = new Order();
 
-            conn.ConnectionString = "Data source = 203.0.113.20; initial catalog=quareto;User Id=quareto;Password=YOUR_PASSWORD";
+            conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
             myCmd.Connection = conn;
 
             conn.Open();
@@ -436,7 +437,7 @@ namespace WebApplication2.Controllers
             bool valid = false;
             Order MyOrder = new Order();
 
-            conn.ConnectionString = "Data source = 203.0.113.20; initial catalog=quareto;User Id=quareto;Password=YOUR_PASSWORD";
+            conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
             myCmd.Connection = conn;
 
             conn.Open();
@@ -506,7 +507,7 @@ namespace WebApplication2.Controllers
             todt = todt.Replace(@".", "");
             Order MyOrder = new Order();
 
-            conn.ConnectionString = "Data source = 203.0.113.20; initial catalog=quareto;User Id=quareto;Password=YOUR_PASSWORD";
+            conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
             myCmd.Connection = conn;
 
             conn.Open();
