@@ -6,7 +6,6 @@ using System.IO;
 using System.Web.Http;
 using System.Data.SqlClient;
 using WebApplication2.Models;
-using iTextSharp.text.exceptions;
 using System.Net.Http;
 using System.Collections.Generic;
 

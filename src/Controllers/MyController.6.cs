@@ -7,7 +7,6 @@ using System.Data;
 using System.Net.Http.Headers;
 using System.Web.Http;
 using iTextSharp.text;
-using iTextSharp.text.html;
 using iTextSharp.text.pdf;
 using System.Data.SqlClient;
 using System.Web;

@@ -21,8 +21,6 @@ using System.Net.Mail;
 using System.Net.Mime;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.tool.xml;
-using iTextSharp.text.html.simpleparser;
 
 namespace WebApplication2.Controllers
 {
