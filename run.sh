@@ -20,7 +20,7 @@ pg_ctlcluster $pg main start || true
 su postgres -c "psql -qc \"alter user postgres password 'postgres'\""
 /usr/bin/python3 stubs/outside_hosts.py "$run" &
 dotnet "$run/sqlserver/sqlserver.dll" "$root/src/App_Data" > "$run/sqlserver.log" 2>&1 &
-until grep -q ready "$run/sqlserver.log"; do sleep 1; done
+for i in $(seq 120); do grep -q ready "$run/sqlserver.log" && break; sleep 1; done
 fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1 &
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
@@ -41,7 +41,7 @@ http {
 }
 CONF
 nginx -c "$run/nginx.conf"
-until curl -s -o /dev/null http://127.0.0.1:8080/api/My/GetEmpDetails/1; do sleep 1; done
+for i in $(seq 120); do curl -sf -o /dev/null http://127.0.0.1:8080/api/My/GetEmpDetails/1 && break; sleep 1; done
 echo "serving http://127.0.0.1:8080"
 if [ "$1" = test ]; then
   BACKEND_RUN="$run" dotnet test tests -nologo
