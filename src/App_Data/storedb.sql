@@ -12,8 +12,7 @@ CREATE TABLE CategoryMaster (
 );
 
 -- Products. Read by name only. Nothing inserts into it.
--- category holds a CategoryMaster id (guestprdlistfetch, productcnt, the searches, allregprdlistfetch)
--- but regprdlistfetch(id,recnt) matches it against the category name. See the report.
+-- category holds a CategoryMaster id (guestprdlistfetch, regprdlistfetch, productcnt, the searches, allregprdlistfetch).
 CREATE TABLE Productmaster (
     pid varchar(500),
     productname varchar(500),

@@ -95,7 +95,7 @@ namespace WebApplication2.Controllers
 
                 string sql = "SELECT * FROM Productmaster where category=@category  order by Productname";
                 da = new SqlDataAdapter(sql, con);
-                da.SelectCommand.Parameters.AddWithValue("@category", Str);
+                da.SelectCommand.Parameters.AddWithValue("@category", id ?? "");
 
                 i++;
                 da.Fill(ds, "tab" + i.ToString());
@@ -763,7 +763,7 @@ namespace WebApplication2.Controllers
                         cmd.Parameters.Clear();
                         cmd.Parameters.AddWithValue("@category", dr["category"].ToString());
                         cmd.Parameters.AddWithValue("@uid", uid ?? "");
-                        cmd.CommandText = "SELECT disc FROM Vendorcategory_MAster where cid =(SELECT id FROM categoryMAster where Name =@category) and vid=@uid";
+                        cmd.CommandText = "SELECT disc FROM Vendorcategory_MAster where cid =(SELECT id FROM categoryMAster where id =@category) and vid=@uid";
                         disc = Convert.ToDouble(cmd.ExecuteScalar());
 
                     }
