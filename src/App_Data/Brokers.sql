@@ -5,8 +5,8 @@
 -- stores a yyyyMMdd value and compares, orders or reads a date back.
 
 -- Parties. partysave inserts with a column list (PA_NO ... compid). It puts panno into vatno
--- and fssai into tinno. Read by name (SELECT *). GST_APPLICABLE (the area of paymentreminder /
--- partyareasearch) and FSSAI are read but nothing writes them.
+-- and fssai into FSSAI (read by orderinsert*). Read by name (SELECT *). GST_APPLICABLE (the area
+-- of paymentreminder / partyareasearch) is read but nothing writes it.
 CREATE TABLE party_master (
     PA_NO varchar(500),
     PA_NAME varchar(500),
@@ -14,7 +14,6 @@ CREATE TABLE party_master (
     contactno varchar(500),
     email varchar(500),
     vatno varchar(500),
-    tinno varchar(500),
     gstno varchar(500),
     actype varchar(500),
     offpa_no varchar(500),

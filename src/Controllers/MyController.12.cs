@@ -251,7 +251,7 @@ namespace WebApplication2.Controllers
            
 
 
-            myCommand.CommandText = "insert into party_master (PA_NO,PA_NAME, CPA_ADDRESS, contactno, email, vatno,tinno, gstno, actype, offpa_no, compid) values('" + ineno + "',@a,@b,@c,@d,@E,@f,@g,@h,'',@i)";
+            myCommand.CommandText = "insert into party_master (PA_NO,PA_NAME, CPA_ADDRESS, contactno, email, vatno,FSSAI, gstno, actype, offpa_no, compid) values('" + ineno + "',@a,@b,@c,@d,@E,@f,@g,@h,'',@i)";
             myCommand.Parameters.AddWithValue("@a", accnm);
             myCommand.Parameters.AddWithValue("@b", accadd);
             myCommand.Parameters.AddWithValue("@c", mobno);
