@@ -9,7 +9,7 @@ public class ProbeTests
         Assert.Equal("jalraVo", (string)Api.Get("GetEmpDetails/7"));
         Assert.True((bool)Api.Post("AddEmpDetails"));
         var pdf = Path.Combine(Api.Root, "src/api/My/images/orderdeta/1/obvirix12.pdf");
-        File.Delete(pdf);
+        if (File.Exists(pdf)) File.Delete(pdf);
         Assert.Equal("Obvirix Testing", (string)Api.Get("GetEmpDetails"));
         var text = Pdf.Text(pdf);
         Assert.Contains("Sauda Details", text);
