@@ -18,18 +18,9 @@ static class Program
         "create function tsql_int(float8, int default 0) returns int language sql immutable as $$ select trunc($1)::int $$",
         "create function tsql_int(numeric, int default 0) returns int language sql immutable as $$ select trunc($1)::int $$",
         "create function tsql_int(boolean, int default 0) returns int language sql immutable as $$ select $1::int $$",
-        "create function tsql_bigint(text, int default 0) returns int8 language sql stable as $$ select case when btrim($1) = '' then 0 else btrim($1)::int8 end $$",
-        "create function tsql_bigint(float8, int default 0) returns int8 language sql immutable as $$ select trunc($1)::int8 $$",
-        "create function tsql_bigint(numeric, int default 0) returns int8 language sql immutable as $$ select trunc($1)::int8 $$",
         "create function tsql_float(text, int default 0) returns float8 language sql stable as $$ select case when btrim($1) = '' then 0 else btrim($1)::float8 end $$",
         "create function tsql_float(float8, int default 0) returns float8 language sql immutable as $$ select $1 $$",
         "create function tsql_float(numeric, int default 0) returns float8 language sql immutable as $$ select $1::float8 $$",
-        "create function tsql_decimal(text, int default 0) returns numeric language sql stable as $$ select btrim($1)::numeric $$",
-        "create function tsql_decimal(float8, int default 0) returns numeric language sql immutable as $$ select $1::numeric $$",
-        "create function tsql_decimal(numeric, int default 0) returns numeric language sql immutable as $$ select $1 $$",
-        "create function tsql_bit(text, int default 0) returns boolean language sql stable as $$ select case lower(btrim($1)) when 'true' then true when 'false' then false when '' then false else btrim($1)::numeric <> 0 end $$",
-        "create function tsql_bit(float8, int default 0) returns boolean language sql immutable as $$ select $1 <> 0 $$",
-        "create function tsql_bit(boolean, int default 0) returns boolean language sql immutable as $$ select $1 $$",
         "create function tsql_varchar(text, int default 0) returns text language sql immutable as $$ select $1 $$",
         "create function tsql_varchar(float8, int default 0) returns text language sql immutable as $$ select $1::text $$",
         "create function tsql_varchar(numeric, int default 0) returns text language sql immutable as $$ select $1::text $$",
@@ -65,9 +56,6 @@ static class Program
         """,
         "create function isnumeric(float8) returns int language sql immutable as $$ select 1 $$",
         "create function isnumeric(numeric) returns int language sql immutable as $$ select 1 $$",
-        "create function len(text) returns int language sql immutable as $$ select length(rtrim($1)) $$",
-        "create function getdate() returns timestamp language sql stable as $$ select localtimestamp $$",
-        "create function getutcdate() returns timestamp language sql stable as $$ select now() at time zone 'utc' $$",
     ];
 
     static int Main(string[] args)

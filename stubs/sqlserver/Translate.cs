@@ -347,9 +347,8 @@ sealed class Translator(Schema s, Dictionary<string, object> prm)
 
     static string Fn(string ty) => ty switch
     {
-        "int" or "integer" or "smallint" or "tinyint" => "tsql_int", "bigint" => "tsql_bigint",
-        "float" or "real" => "tsql_float", "decimal" or "numeric" or "money" or "smallmoney" => "tsql_decimal",
-        "datetime" or "datetime2" or "smalldatetime" => "tsql_datetime", "date" => "tsql_date", "bit" => "tsql_bit",
+        "int" or "integer" or "smallint" or "tinyint" => "tsql_int", "float" or "real" => "tsql_float",
+        "datetime" or "datetime2" or "smalldatetime" => "tsql_datetime", "date" => "tsql_date",
         "varchar" or "nvarchar" or "char" or "nchar" or "text" or "ntext" or "sysname" => "tsql_varchar",
         _ => null,
     };
