@@ -1,7 +1,7 @@
 # Stand-ins for the outside hosts the service talks to, run locally (not the real services):
 # an SMTP sink on 127.0.0.1:25 and :2525 that keeps each message as <dir>/mail/<n>.eml,
 # a plain HTTP file server on 127.0.0.1:8081 serving <dir>/files (the app's file storage and the image server),
-# and an FTP server on 127.0.0.1:2121 (pyftpdlib) writing to <dir>/ftp for the user and password the code sends.
+# and an FTP server on 127.0.0.1:2121 (pyftpdlib) writing to <dir>/ftp, which holds the folder the code uploads into, for the user and password the code sends.
 # Usage: python3 outside_hosts.py <dir>
 import functools, http.server, os, socketserver, sys, threading
 from pyftpdlib.authorizers import DummyAuthorizer
@@ -9,7 +9,7 @@ from pyftpdlib.handlers import FTPHandler
 from pyftpdlib.servers import FTPServer
 
 base = os.path.abspath(sys.argv[1])
-for d in ("mail", "files", "ftp"):
+for d in ("mail", "files", "ftp/TULSITRADING/assets/Transaction"):
     os.makedirs(os.path.join(base, d), exist_ok=True)
 lock = threading.Lock()
 

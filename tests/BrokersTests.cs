@@ -272,7 +272,9 @@ public class BrokersTests
         var c = Company("o");
         var d = Deliver(c, Enter(c), "40", bdt: D(Today.AddDays(-6)));
         Pay(c, d, "20000", "50000", "100");
-        Assert.Equal(c.Seller, (string)Api.Get("paymentsellerpartysearch", ("compid", c.Id), ("opano", c.Buyer)).Single()["id"]);
+        var s = c with { Seller = Party(c.Id, "Anil o", "Sale"), SName = "Anil o" };
+        Deliver(s, Enter(s), "40");
+        Assert.Equal(new[] { s.Seller, c.Seller }, Api.Get("paymentsellerpartysearch", ("compid", c.Id), ("opano", c.Buyer)).Select(x => (string)x["id"]));
         Assert.Equal(c.Buyer, (string)Api.Get("paymentpurchasepartysearch", ("compid", c.Id), ("opano", c.Seller)).Single()["id"]);
         foreach (var p in new[] { Api.Get("delpendingpaymentfetch", ("compid", c.Id), ("opano", c.Buyer), ("pano", c.Seller)),
                                   Api.Get("delpendingpaymentfetch1", ("compid", c.Id), ("opano", c.Seller), ("pano", c.Buyer)) })

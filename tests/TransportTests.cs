@@ -136,7 +136,7 @@ public class TransportTests
         var t = T();
         var img = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7 % 256)).ToArray();
         File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Api.RunDir, "files/storage")).FullName, "ttimg" + t + ".jpg"), img);
-        var dir = Directory.CreateDirectory(Path.Combine(Api.RunDir, "ftp/TULSITRADING/assets/Transaction")).FullName;
+        var dir = Path.Combine(Api.RunDir, "ftp/TULSITRADING/assets/Transaction");
         Assert.Equal("Ok", (string)Api.Get("transimgadd", ("tno", t))[0]["col1"]);
         Assert.Equal(img, File.ReadAllBytes(Path.Combine(dir, t + ".jpg")));
     }

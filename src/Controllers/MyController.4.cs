@@ -289,7 +289,7 @@ namespace WebApplication2.Controllers
                 string pano = "Select sid  from item_ledger where pid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
 
                 
-                 da = new System.Data.SqlClient.SqlDataAdapter("SELECT * FROM party_master where  compid=@compid and (actype='Purchase' or actype='Both') and PA_NO IN("+pano+") order by PA_NAME", conn);
+                 da = new System.Data.SqlClient.SqlDataAdapter("SELECT * FROM party_master where  compid=@compid and (actype='Sale' or actype='Both') and PA_NO IN("+pano+") order by PA_NAME", conn);
                 da.SelectCommand.Parameters.AddWithValue("@opano", opano ?? "");
                 da.SelectCommand.Parameters.AddWithValue("@compid", compid ?? "");
                 da.Fill(ds, "tab");
