@@ -4,7 +4,6 @@
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using Npgsql;
 
@@ -45,7 +44,7 @@ sealed class Tds(TcpClient client, int spid)
         }
     }
 
-    void Send(W w)
+    void Send(TdsWriter w)
     {
         var d = w.M.ToArray();
         int off = 0;
@@ -66,7 +65,7 @@ sealed class Tds(TcpClient client, int spid)
 
     void Handle(byte type, byte[] d)
     {
-        var w = new W();
+        var w = new TdsWriter();
         switch (type)
         {
             case 18: PreLogin(w); break;
@@ -84,7 +83,7 @@ sealed class Tds(TcpClient client, int spid)
         Send(w);
     }
 
-    static void PreLogin(W w)
+    static void PreLogin(TdsWriter w)
     {
         // VERSION, ENCRYPTION (2 = not supported: no TLS), INSTOPT, THREADID, MARS
         byte[][] opts = [[16, 0, 0x07, 0xD0, 0, 0], [2], [0], [], [0]];
@@ -98,7 +97,7 @@ sealed class Tds(TcpClient client, int spid)
         foreach (var o in opts) w.Bytes(o);
     }
 
-    bool Login(byte[] d, W w)
+    bool Login(byte[] d, TdsWriter w)
     {
         int ps = BitConverter.ToInt32(d, 8);
         string Field(int at) => Encoding.Unicode.GetString(d, BitConverter.ToUInt16(d, at), BitConverter.ToUInt16(d, at + 2) * 2);
@@ -113,11 +112,11 @@ sealed class Tds(TcpClient client, int spid)
         int old = size;
         size = ps is >= 512 and <= 32767 ? ps : 4096;
         w.Env(1, db, "master");
-        var c = new W();
+        var c = new TdsWriter();
         c.B(7); c.B(Collation.Length); c.Bytes(Collation); c.B(0);
         w.Tok(0xE3, c);
         w.Env(2, "us_english", "");
-        var a = new W();
+        var a = new TdsWriter();
         a.B(1); a.Bytes([0x74, 0, 0, 4]); a.BVar("Microsoft SQL Server"); a.Bytes([16, 0, 0x07, 0xD0]);
         w.Tok(0xAD, a);
         w.Env(4, size.ToString(CultureInfo.InvariantCulture), old.ToString(CultureInfo.InvariantCulture));
@@ -125,9 +124,9 @@ sealed class Tds(TcpClient client, int spid)
         return true;
     }
 
-    void Rpc(byte[] d, W w)
+    void Rpc(byte[] d, TdsWriter w)
     {
-        var r = new R(d, BitConverter.ToInt32(d, 0));
+        var r = new TdsReader(d, BitConverter.ToInt32(d, 0));
         int nl = r.U16();
         string proc = nl == 0xFFFF ? (r.U16() == 10 ? "sp_executesql" : "#proc") : r.Str(nl);
         r.U16(); // option flags
@@ -149,7 +148,7 @@ sealed class Tds(TcpClient client, int spid)
         Exec(args[0].Value as string ?? "", prm, true, w);
     }
 
-    void Exec(string sql, Dictionary<string, object> prm, bool rpc, W w)
+    void Exec(string sql, Dictionary<string, object> prm, bool rpc, TdsWriter w)
     {
         byte done = rpc ? (byte)0xFF : (byte)0xFD;
         int last = -1;
@@ -159,8 +158,7 @@ sealed class Tds(TcpClient client, int spid)
             using var pg = ds.OpenConnection();
             foreach (var st in Lexer.Split(Lexer.Lex(sql)))
             {
-                string first = st.First(x => x.K != K.Ws).T.ToLowerInvariant();
-                if (first is "set" or "use") { last = w.Done(done, 1, 0, 0); continue; }
+                string first = st.First(x => x.K != TokenKind.Ws).T.ToLowerInvariant();
                 var tr = new Translator(schema, prm);
                 q = tr.Run(st);
                 int cur = first switch { "select" => 0xC1, "insert" => 0xC3, "delete" => 0xC4, "update" => 0xC5, _ => 0 };
@@ -178,11 +176,7 @@ sealed class Tds(TcpClient client, int spid)
             var (num, msg) = e switch
             {
                 SqlError s => (s.Number, s.Message),
-                PostgresException p => (p.SqlState switch
-                {
-                    "42601" => 102, "42P01" => 208, "42703" => 207, "22P02" or "22007" or "22008" => 245, "23505" => 2627,
-                    "23502" => 515, "22003" => 8115, "22012" => 8134, "42883" => 402, "42702" => 209, _ => 50000,
-                }, p.MessageText),
+                PostgresException p => (50000, p.MessageText),
                 _ => (50000, e.Message),
             };
             Log($"error {num}: {msg}\n  T-SQL: {sql}\n  PG: {q}");
@@ -191,16 +185,15 @@ sealed class Tds(TcpClient client, int spid)
         }
     }
 
-    // One result set: int, bigint, smallint, float, real, datetime and bit keep their TDS types; the rest is nvarchar.
-    static long Rows(NpgsqlDataReader rd, Translator tr, W w)
+    // One result set: int, float and datetime keep their TDS types; the rest is nvarchar.
+    static long Rows(NpgsqlDataReader rd, Translator tr, TdsWriter w)
     {
         int n = rd.FieldCount;
         var kind = new char[n];
         for (int i = 0; i < n; i++)
         {
             var t = rd.GetFieldType(i);
-            kind[i] = t == typeof(int) ? 'i' : t == typeof(long) ? 'l' : t == typeof(short) ? 's' : t == typeof(double) ? 'd'
-                : t == typeof(float) ? 'f' : t == typeof(DateTime) ? 't' : t == typeof(bool) ? 'x' : 'S';
+            kind[i] = t == typeof(int) ? 'i' : t == typeof(double) ? 'd' : t == typeof(DateTime) ? 't' : 'S';
         }
         var rows = new List<object[]>();
         var plp = new bool[n];
@@ -210,13 +203,7 @@ sealed class Tds(TcpClient client, int spid)
             for (int i = 0; i < n; i++)
             {
                 if (rd.IsDBNull(i)) continue;
-                v[i] = kind[i] != 'S' ? rd.GetValue(i) : rd.GetValue(i) switch
-                {
-                    string s => s,
-                    byte[] b => "0x" + Convert.ToHexString(b),
-                    IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-                    var o => o.ToString(),
-                };
+                v[i] = kind[i] != 'S' ? rd.GetValue(i) : rd.GetValue(i).ToString();
                 if (v[i] is string { Length: > 4000 }) plp[i] = true;
             }
             rows.Add(v);
@@ -228,12 +215,8 @@ sealed class Tds(TcpClient client, int spid)
             switch (kind[i])
             {
                 case 'i': w.B(0x26); w.B(4); break;
-                case 'l': w.B(0x26); w.B(8); break;
-                case 's': w.B(0x26); w.B(2); break;
                 case 'd': w.B(0x6D); w.B(8); break;
-                case 'f': w.B(0x6D); w.B(4); break;
                 case 't': w.B(0x6F); w.B(8); break;
-                case 'x': w.B(0x68); w.B(1); break;
                 default: w.B(0xE7); w.U16(plp[i] ? 0xFFFF : 8000); w.Bytes(Collation); break;
             }
             w.BVar(tr.ColName(rd.GetName(i)));
@@ -248,11 +231,7 @@ sealed class Tds(TcpClient client, int spid)
                 switch (kind[i])
                 {
                     case 'i': w.B(4); w.I32((int)x); break;
-                    case 'l': w.B(8); w.I64((long)x); break;
-                    case 's': w.B(2); w.U16((short)x); break;
                     case 'd': w.B(8); w.I64(BitConverter.DoubleToInt64Bits((double)x)); break;
-                    case 'f': w.B(4); w.I32(BitConverter.SingleToInt32Bits((float)x)); break;
-                    case 'x': w.B(1); w.B((bool)x ? 1 : 0); break;
                     case 't':
                         var dt = (DateTime)x;
                         int days = (dt.Date - Epoch1900).Days;
@@ -275,7 +254,7 @@ sealed class Tds(TcpClient client, int spid)
 }
 
 // Writes TDS tokens (little-endian).
-sealed class W
+sealed class TdsWriter
 {
     public readonly MemoryStream M = new();
     public void B(int v) => M.WriteByte((byte)v);
@@ -284,8 +263,8 @@ sealed class W
     public void I64(long v) { I32((int)v); I32((int)(v >> 32)); }
     public void Bytes(byte[] b) => M.Write(b);
     public void BVar(string s) { B(s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
-    public void Tok(int t, W body) { B(t); U16((int)body.M.Length); Bytes(body.M.ToArray()); }
-    public void Env(int type, string nv, string ov) { var b = new W(); b.B(type); b.BVar(nv); b.BVar(ov); Tok(0xE3, b); }
+    public void Tok(int t, TdsWriter body) { B(t); U16((int)body.M.Length); Bytes(body.M.ToArray()); }
+    public void Env(int type, string nv, string ov) { var b = new TdsWriter(); b.B(type); b.BVar(nv); b.BVar(ov); Tok(0xE3, b); }
 
     public int Done(byte tok, int status, int cur, long count)
     {
@@ -297,7 +276,7 @@ sealed class W
 
     public void Error(int num, string msg, int cls)
     {
-        var b = new W();
+        var b = new TdsWriter();
         b.I32(num); b.B(1); b.B(cls);
         b.U16(msg.Length); b.Bytes(Encoding.Unicode.GetBytes(msg));
         b.BVar("sqlserver-stand-in"); b.BVar(""); b.I32(1);
@@ -305,103 +284,31 @@ sealed class W
     }
 }
 
-// Reads RPC parameters (TYPE_INFO and value).
-sealed class R(byte[] d, int p)
+// Reads RPC parameters (TYPE_INFO and value) of the types SqlClient sends here: nvarchar, int, bigint and datetime.
+sealed class TdsReader(byte[] d, int p)
 {
     public int P = p;
     public int U8() => d[P++];
     public int U16() { P += 2; return BinaryPrimitives.ReadUInt16LittleEndian(d.AsSpan(P - 2)); }
-    public int I32() { P += 4; return BinaryPrimitives.ReadInt32LittleEndian(d.AsSpan(P - 4)); }
-    public long I64() { P += 8; return BinaryPrimitives.ReadInt64LittleEndian(d.AsSpan(P - 8)); }
-    int U24() => U8() | U8() << 8 | U8() << 16;
-    public byte[] Bytes(int n) { P += n; return d.AsSpan(P - n, n).ToArray(); }
-    public string Str(int chars) => Encoding.Unicode.GetString(Bytes(chars * 2));
-    decimal Money8() { long hi = I32(); return (hi << 32 | (uint)I32()) / 10000m; }
-    DateTime Dt() { int days = I32(); return new DateTime(1900, 1, 1).AddDays(days).AddTicks((long)Math.Round((uint)I32() * 1e7 / 300)); }
-    DateTime SmallDt() => new DateTime(1900, 1, 1).AddDays(U16()).AddMinutes(U16());
-
-    byte[] Plp()
-    {
-        if (I64() == -1) return null;
-        var ms = new MemoryStream();
-        for (int n; (n = I32()) != 0;) ms.Write(Bytes(n));
-        return ms.ToArray();
-    }
+    int I32() { P += 4; return BinaryPrimitives.ReadInt32LittleEndian(d.AsSpan(P - 4)); }
+    long I64() { P += 8; return BinaryPrimitives.ReadInt64LittleEndian(d.AsSpan(P - 8)); }
+    public string Str(int chars) { P += chars * 2; return Encoding.Unicode.GetString(d, P - chars * 2, chars * 2); }
 
     public object Value()
     {
         int t = U8();
-        switch (t)
+        if (t == 0xE7) // nvarchar: max length, collation, length
         {
-            case 0x1F: return null;
-            case 0x30: return (byte)U8();
-            case 0x32: return U8() != 0;
-            case 0x34: return (short)U16();
-            case 0x38: return I32();
-            case 0x7F: return I64();
-            case 0x3B: return BitConverter.Int32BitsToSingle(I32());
-            case 0x3E: return BitConverter.Int64BitsToDouble(I64());
-            case 0x3D: return Dt();
-            case 0x3A: return SmallDt();
-            case 0x3C: return Money8();
-            case 0x7A: return I32() / 10000m;
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
-                {
-                    U8();
-                    int n = U8();
-                    if (n == 0) return null;
-                    return t switch
-                    {
-                        0x26 => n switch { 1 => (byte)U8(), 2 => (short)U16(), 4 => I32(), _ => I64() },
-                        0x68 => U8() != 0,
-                        0x6D => n == 4 ? BitConverter.Int32BitsToSingle(I32()) : BitConverter.Int64BitsToDouble(I64()),
-                        0x6E => n == 4 ? I32() / 10000m : Money8(),
-                        0x6F => n == 4 ? SmallDt() : Dt(),
-                        _ => new Guid(Bytes(16)),
-                    };
-                }
-            case 0x6A: case 0x6C:
-                {
-                    U8(); U8();
-                    int scale = U8(), n = U8();
-                    if (n == 0) return null;
-                    bool neg = U8() == 0;
-                    string s = new BigInteger(Bytes(n - 1), true).ToString().PadLeft(scale + 1, '0');
-                    if (scale > 0) s = s.Insert(s.Length - scale, ".");
-                    return decimal.Parse((neg ? "-" : "") + s, CultureInfo.InvariantCulture);
-                }
-            case 0x28: return U8() == 0 ? null : (object)DateTime.MinValue.AddDays(U24());
-            case 0x29: case 0x2A: case 0x2B:
-                {
-                    int scale = U8(), n = U8();
-                    if (n == 0) return null;
-                    long v = 0;
-                    for (int k = 0, len = scale <= 2 ? 3 : scale <= 4 ? 4 : 5; k < len; k++) v |= (long)U8() << (8 * k);
-                    var time = TimeSpan.FromTicks(v * (long)Math.Pow(10, 7 - scale));
-                    if (t == 0x29) return time;
-                    var dt = DateTime.MinValue.AddDays(U24()) + time;
-                    return t == 0x2B ? dt.AddMinutes((short)U16()) : dt;
-                }
-            case 0xA5: case 0xA7: case 0xAD: case 0xAF: case 0xE7: case 0xEF:
-                {
-                    int max = U16();
-                    if (t is 0xA7 or 0xAF or 0xE7 or 0xEF) P += 5; // collation
-                    byte[] b;
-                    if (max == 0xFFFF) b = Plp();
-                    else { int n = U16(); b = n == 0xFFFF ? null : Bytes(n); }
-                    if (b == null) return null;
-                    return t is 0xE7 or 0xEF ? Encoding.Unicode.GetString(b) : t is 0xA7 or 0xAF ? Encoding.Latin1.GetString(b) : b;
-                }
-            case 0x22: case 0x23: case 0x63:
-                {
-                    I32();
-                    if (t != 0x22) P += 5;
-                    int n = I32();
-                    if (n == -1) return null;
-                    var b = Bytes(n);
-                    return t == 0x63 ? Encoding.Unicode.GetString(b) : t == 0x23 ? Encoding.Latin1.GetString(b) : b;
-                }
-            default: throw new SqlError(8016, $"Parameter of TDS type 0x{t:X2} is not supported.");
+            P += 7;
+            int n = U16();
+            return n == 0xFFFF ? null : Str(n / 2);
         }
+        if (t is not (0x26 or 0x6F)) throw new SqlError(8016, $"Parameter of TDS type 0x{t:X2} is not supported.");
+        P++; // max length
+        int len = U8();
+        if (len == 0) return null;
+        if (t == 0x26) return len == 4 ? I32() : I64();
+        int days = I32();
+        return new DateTime(1900, 1, 1).AddDays(days).AddTicks((long)Math.Round((uint)I32() * 1e7 / 300));
     }
 }
