@@ -17,7 +17,7 @@ namespace iTextSharp.text
 
     public class Font : L.Font
     {
-        public enum FontFamily { COURIER, HELVETICA, TIMES_ROMAN, SYMBOL, ZAPFDINGBATS, UNDEFINED = -1 }
+        public enum FontFamily { TIMES_ROMAN = L.Font.TIMES_ROMAN }
         public Font(FontFamily family, float size, int style, L.BaseColor color) : base((int)family, size, style, color) { }
     }
 
@@ -52,11 +52,13 @@ namespace iTextSharp.text.pdf
 
     public class PdfPCell : L.pdf.PdfPCell { }
 
-    // Lgpl's PdfWriter cannot be subclassed from outside (its PdfDocument is internal), so this wraps it.
+    // Lgpl's PdfWriter cannot be subclassed from outside (its PdfDocument is internal): GetInstance hands the work to it.
     public class PdfWriter
     {
-        public readonly L.pdf.PdfWriter Writer;
-        PdfWriter(L.pdf.PdfWriter writer) { Writer = writer; }
-        public static PdfWriter GetInstance(L.Document document, Stream os) => new PdfWriter(L.pdf.PdfWriter.GetInstance(document, os));
+        public static PdfWriter GetInstance(L.Document document, Stream os)
+        {
+            L.pdf.PdfWriter.GetInstance(document, os);
+            return new PdfWriter();
+        }
     }
 }
