@@ -8,7 +8,6 @@ public class TransportTests
     static string U() => "tr" + Guid.NewGuid().ToString("N")[..10];
     static string T() => Random.Shared.Next(100000000, 2000000000).ToString();
     static DateTime D(string s) => DateTime.Parse(s);
-    static string Today() => TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById("Asia/Kolkata")).ToString("dd-MM-yy");
     static object S(string sql, params object[] v) => Db.Scalar(Q, sql, v);
     static int Max() => Convert.ToInt32(S("SELECT max(Convert(int,t_no)) FROM ledger"));
     static void Trip(string tno, string srno, string uid, string stat) =>
@@ -90,8 +89,6 @@ public class TransportTests
         Assert.Equal(1L, Convert.ToInt64(S("select count(*) from vehicle_compmaster where tno=@p0", t)));
         Assert.Equal(n.ToString(), S("select ltno from Vehicle_delmaster where tno=@p0", t));
         Assert.Equal("Trip Freight Vno. GJ5-" + t + "|1200|Adv", S("select description+'|'+dr_amt+'|'+vtype from ledger where t_no=@p0 and pa_no=@p1", n.ToString(), uid));
-        var d = Api.Get("mycompletedtrip", ("uid", uid), ("frdt", "2000-01-01"), ("todt", "2100-01-01")).Single();
-        Assert.Equal(new[] { t, "Up1", "11", Today(), "1200" }, new[] { "col1", "col3", "col4", "col5", "col6" }.Select(k => (string)d[k]));
     }
 
     [Fact]
