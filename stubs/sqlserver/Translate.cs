@@ -252,13 +252,13 @@ sealed class Translator(Schema s, Dictionary<string, object> prm)
             i = Lexer.Nx(t, Lexer.Nx(t, i + 1) + 1); // after INTO
             var cols = s.Tables[t[i].T];
             int k = Lexer.Nx(t, i + 1);
-            var names = cols.Select(c => c.Name).ToList();
+            var names = new List<string>();
             if (t[k].Is("("))
             {
-                names.Clear();
                 for (k++; !t[k].Is(")"); k++) if (t[k].K == TokenKind.Id) names.Add(t[k].T);
                 k = Lexer.Nx(t, k + 1);
             }
+            else names = cols.Select(c => c.Name).ToList(); // positional: every column
             for (k = Lexer.Nx(t, k + 1); Lexer.At(t, k).Is("(");) // each row after VALUES
             {
                 int idx = 0, start = k + 1, next = t.Count;
