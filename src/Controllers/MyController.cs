@@ -175,6 +175,29 @@ namespace WebApplication2.Controllers
             return "jalraVo";
         }
 
+        // What a caller is told of a failure: a plain text; the details go to the server's log.
+        private static string Fault(Exception ex)
+        {
+            Console.Error.WriteLine(ex);
+            return "Error: the request failed";
+        }
+
+        // The next max+1 number of a table (cmd holds the max query); one past any number already handed out
+        // here, so that requests running at once never get the same one.
+        private static readonly Dictionary<string, int> lastNumbers = new Dictionary<string, int>();
+        private static int NextNumber(SqlCommand cmd)
+        {
+            object max = cmd.ExecuteScalar();
+            string key = cmd.Connection.Database + ":" + cmd.CommandText.ToLowerInvariant();
+            lock (lastNumbers)
+            {
+                int last;
+                lastNumbers.TryGetValue(key, out last);
+                lastNumbers[key] = Math.Max(max is DBNull ? 0 : Convert.ToInt32(max), last) + 1;
+                return lastNumbers[key];
+            }
+        }
+
         [HttpGet]
         public IEnumerable<Myclass> frontcatfetch()
         {
