@@ -1,6 +1,7 @@
 // A stand-in for SQL Server used locally: it speaks TDS to SqlClient and hands the work to PostgreSQL.
 // This file is the server side of TDS 7.4 (MS-TDS), one thread per connection: PRELOGIN (no encryption), LOGIN7,
-// SQL batches, RPC sp_executesql and attention; results go back as COLMETADATA/ROW/DONE, failures as ERROR.
+// SQL batches, RPC sp_executesql, local transactions and attention; results go back as COLMETADATA/ROW/DONE, failures
+// as ERROR.
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net.Sockets;
@@ -15,6 +16,7 @@ sealed class Tds(TcpClient client, int spid)
     int size = 4096;
     byte seq;
     NpgsqlDataSource ds; // a PostgreSQL connection is taken from its pool for each request
+    NpgsqlConnection tx; // ... but held from BEGIN TRANSACTION to its COMMIT or ROLLBACK
     Schema schema;
 
     public void Run()
@@ -25,7 +27,7 @@ sealed class Tds(TcpClient client, int spid)
         }
         catch (Exception e) when (e is IOException or SocketException or EndOfStreamException or ObjectDisposedException) { }
         catch (Exception e) { Log(e.ToString()); }
-        finally { client.Dispose(); }
+        finally { tx?.Dispose(); client.Dispose(); }
     }
 
     static void Log(string s) { try { Console.Error.WriteLine("sqlserver stand-in: " + s); } catch (IOException) { } }
@@ -37,6 +39,7 @@ sealed class Tds(TcpClient client, int spid)
         while (true)
         {
             if (ns.ReadAtLeast(h, 8, false) < 8) return (0, null);
+            if ((h[1] & 0x18) == 0x08) EndTransaction(false); // the pool resets the connection: drop what is pending
             var b = new byte[(h[2] << 8 | h[3]) - 8];
             if (ns.ReadAtLeast(b, b.Length, false) < b.Length) return (0, null);
             ms.Write(b);
@@ -78,6 +81,7 @@ sealed class Tds(TcpClient client, int spid)
                 break;
             case 3: Rpc(d, w); break;
             case 6: w.Done(0xFD, 0x20, 0, 0); break; // attention: acknowledge
+            case 14: Transaction(BitConverter.ToUInt16(d, BitConverter.ToInt32(d, 0)), w); break;
             default: w.Done(0xFD, 0, 0, 0); break;
         }
         Send(w);
@@ -148,14 +152,46 @@ sealed class Tds(TcpClient client, int spid)
         Exec(args[0].Value as string ?? "", prm, true, w);
     }
 
+    // Transaction manager request: 5 begin, 7 commit, 8 rollback; the descriptor goes back in an ENVCHANGE.
+    void Transaction(int request, TdsWriter w)
+    {
+        var b = new TdsWriter();
+        byte[] id = BitConverter.GetBytes((long)spid);
+        if (request == 5)
+        {
+            EndTransaction(false);
+            tx = ds.OpenConnection();
+            new NpgsqlCommand("begin", tx).ExecuteNonQuery();
+            b.B(8); b.B(8); b.Bytes(id); b.B(0);
+        }
+        else
+        {
+            EndTransaction(request == 7);
+            b.B(request == 7 ? 9 : 10); b.B(0); b.B(8); b.Bytes(id);
+        }
+        w.Tok(0xE3, b);
+        w.Done(0xFD, 0, 0, 0);
+    }
+
+    void EndTransaction(bool commit)
+    {
+        if (tx == null) return;
+        try { new NpgsqlCommand(commit ? "commit" : "rollback", tx).ExecuteNonQuery(); }
+        finally { tx.Dispose(); tx = null; }
+    }
+
     void Exec(string sql, Dictionary<string, object> prm, bool rpc, TdsWriter w)
     {
         byte done = rpc ? (byte)0xFF : (byte)0xFD;
         int last = -1;
         string q = null;
+        bool savepoint = false;
         try
         {
-            using var pg = ds.OpenConnection();
+            using var own = tx == null ? ds.OpenConnection() : null;
+            var pg = own ?? tx;
+            // in a transaction a failed request undoes only itself, as under SQL Server
+            if (tx != null) { new NpgsqlCommand("savepoint st", tx).ExecuteNonQuery(); savepoint = true; }
             foreach (var st in Lexer.Split(Lexer.Lex(sql)))
             {
                 string first = st.First(x => x.K != TokenKind.Ws).T.ToLowerInvariant();
@@ -167,12 +203,14 @@ sealed class Tds(TcpClient client, int spid)
                 if (rd.FieldCount > 0) last = w.Done(done, 0x11, 0xC1, Rows(rd, tr, w));
                 else last = w.Done(done, cur != 0 ? 0x11 : 1, cur, Math.Max(rd.RecordsAffected, 0));
             }
+            if (savepoint) new NpgsqlCommand("release savepoint st", tx).ExecuteNonQuery();
             if (rpc) { w.B(0x79); w.I32(0); w.Done(0xFE, 0, 0xE0, 0); }
             else if (last < 0) w.Done(0xFD, 0, 0, 0);
             else w.M.GetBuffer()[last] &= 0xFE; // the last DONE of a batch is final
         }
         catch (Exception e) when (e is not IOException and not SocketException)
         {
+            if (savepoint) new NpgsqlCommand("rollback to savepoint st", tx).ExecuteNonQuery();
             var (num, msg) = e switch
             {
                 SqlError s => (s.Number, s.Message),
