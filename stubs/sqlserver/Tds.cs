@@ -135,11 +135,18 @@ sealed class Tds(TcpClient client, int spid)
         string proc = nl == 0xFFFF ? (r.U16() == 10 ? "sp_executesql" : "#proc") : r.Str(nl);
         r.U16(); // option flags
         var args = new List<(string Name, object Value)>();
+        string missing = null;
         while (r.P < d.Length && d[r.P] is not (0xFF or 0x80 or 0xFE))
         {
             string name = r.Str(r.U8());
-            r.U8(); // status flags
+            if ((r.U8() & 2) != 0) missing ??= name; // status flags: 2 is a default value, which a query's parameter has not
             args.Add((name, r.Value()));
+        }
+        if (missing != null)
+        {
+            w.Error(8178, $"The parameterized query expects the parameter '{missing}', which was not supplied.", 16);
+            w.Done(0xFE, 2, 0, 0);
+            return;
         }
         if (!proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) || args.Count == 0)
         {
