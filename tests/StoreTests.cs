@@ -70,8 +70,8 @@ public class StoreTests
         Assert.Equal(names.Take(5), F(Api.Get("allguestprdlistfetch", ("cnt", n - 7)), "name"));
     }
 
-    [Fact] // J12, J14: registered prices carry the vendor's category discount; another vendor gets none
-    public void Registered_prices_carry_the_vendor_category_discount()
+    [Fact] // J12, J14: registered prices take off the vendor's category discount, as prddetfetch does; another vendor gets none
+    public void Registered_prices_take_off_the_vendor_category_discount()
     {
         Clear("8822");
         Cat("8822001", "Taps 8822"); Cat("8822002", "Sinks 8822");
@@ -81,14 +81,14 @@ public class StoreTests
         Disc("8822900", "8822001", "10");
         Var("8822101", "8822001", "Tap", "", "", "", "", "250", "pc");
         var reg = Api.Get("regprdlistfetch", ("id", "8822001"), ("cnt", 0), ("uid", "8822900"));
-        Assert.Equal(new[] { "220.00", "165.55" }, F(reg, "mrp"));
+        Assert.Equal(new[] { "180.00", "135.45" }, F(reg, "mrp"));
         Assert.Equal(new[] { "1", "4" }, F(reg, "qty"));
         Assert.Equal(new[] { "pc", "box" }, F(reg, "unit"));
         Assert.Equal(new[] { "200.00", "150.50" }, F(Api.Get("regprdlistfetch", ("id", "8822001"), ("cnt", 0), ("uid", "8822901")), "mrp"));
         var all = Api.Get("allregprdlistfetch", ("cnt", 0), ("uid", "8822900"));
         Assert.Equal(new[] { "8822101", "8822102" }, F(all, "id"));
-        Assert.Equal(new[] { "220.00", "165.55" }, F(all, "mrp"));
-        Assert.Equal("220.00", (string)Api.Get("regproductdet", ("id", "8822101"), ("cid", "8822001"), ("uid", "8822900"))[0]["price"]);
+        Assert.Equal(new[] { "180.00", "135.45" }, F(all, "mrp"));
+        Assert.Equal("180.00", (string)Api.Get("regproductdet", ("id", "8822101"), ("cid", "8822001"), ("uid", "8822900"))[0]["price"]);
         Assert.Equal("225 / pc", (string)Api.Get("prddetfetch", ("id", "8822101"), ("uid", "8822900"))[1]["price"]);
         Assert.Equal("250 / pc", (string)Api.Get("prddetfetch", ("id", "8822101"), ("uid", "8822901"))[1]["price"]);
     }
@@ -105,7 +105,7 @@ public class StoreTests
         Assert.Equal(new[] { "hose q8813", "Rake", "Spade" }, F(Api.Get("guestprdsearchlistfetch", ("crieteria", "q8813"), ("cnt", 0)), "name"));
         var reg = Api.Get("prdsearchlistfetch", ("crieteria", "Q8813"), ("cnt", 0), ("uid", "8813900"));
         Assert.Equal(new[] { "Rake", "Spade" }, F(reg, "name"));
-        Assert.Equal(new[] { "42.00", "105.00" }, F(reg, "mrp"));
+        Assert.Equal(new[] { "38.00", "95.00" }, F(reg, "mrp"));
         Assert.Equal(new[] { "Garden Q8813", "hose q8813" }, F(Api.Get("searchlistfetch", ("crieteria", "q8813")), "name"));
     }
 
@@ -160,15 +160,16 @@ public class StoreTests
         }
     }
 
-    [Fact] // J16: reguser stores 'Otp Pending' and mails the OTP; otpchk confirms it; the mobile is then refused
-    public void J16_reguser_mails_otp_otpchk_confirms_and_mobile_is_then_refused()
+    [Fact] // J16: reguser stores 'Otp Pending' and the username, mails the OTP; otpchk confirms it once; the mobile and username are then refused
+    public void J16_reguser_mails_otp_otpchk_confirms_once_and_mobile_and_username_are_then_refused()
     {
         const string mob = "8816000001";
         Sql("delete from vendor_Master where mobileno=@p0", mob);
         var to = "st" + Tag + "@shop.example";
-        var r = Api.Get("reguser", ("nm", "Meera"), ("mobno", mob), ("email", to), ("fulladd", "12 MG Road"), ("unm", "meera"), ("pwd", "pw1"))[0];
+        var r = Api.Get("reguser", ("nm", "Meera"), ("mobno", mob), ("email", to), ("fulladd", "12 MG Road"), ("unm", "meera" + Tag), ("pwd", "pw1"))[0];
         Assert.Equal("Sucess", (string)r["name"]);
         var vid = (string)r["id"];
+        Assert.Equal("meera" + Tag, Db.Scalar(S, "select unm from vendor_Master where vid=@p0", vid));
         object Stat() => Db.Scalar(S, "select stat from vendor_Master where vid=@p0 and mobileno=@p1 and vname=@p2", vid, mob, "Meera");
         Assert.Equal("Otp Pending", Stat());
         var eml = Mail("To: " + to);
@@ -181,20 +182,35 @@ public class StoreTests
         Assert.Equal("Otp Pending", Stat());
         Assert.Equal("true", (string)Api.Get("otpchk", ("uid", vid), ("otp", otp))[0]["id"]);
         Assert.Equal("Pending", Stat());
+        Assert.Equal("false", (string)Api.Get("otpchk", ("uid", vid), ("otp", otp))[0]["id"]);
         var again = Api.Get("reguser", ("nm", "Other"), ("mobno", mob), ("email", "x" + to), ("fulladd", "x"), ("unm", "other"), ("pwd", "p"))[0];
         Assert.Equal("Mobile Number Allready Registered", (string)again["name"]);
         Assert.Equal(1, Convert.ToInt32(Db.Scalar(S, "select count(*) from vendor_Master where mobileno=@p0", mob)));
+        Sql("delete from vendor_Master where mobileno='8816000002'");
+        again = Api.Get("reguser", ("nm", "Other"), ("mobno", "8816000002"), ("email", "y" + to), ("fulladd", "y"), ("unm", "meera" + Tag), ("pwd", "p"))[0];
+        Assert.Equal("Username Allready Registered", (string)again["name"]);
+        Assert.Equal(0, Convert.ToInt32(Db.Scalar(S, "select count(*) from vendor_Master where mobileno='8816000002'")));
     }
 
-    [Fact] // J17: the business enquiry is mailed with the fields given
+    [Fact] // a failure is answered as one, with a plain text: an OTP mail that can't be sent, a failing query
+    public void Failures_are_answered_with_a_plain_error()
+    {
+        const string mob = "8816000003";
+        Sql("delete from vendor_Master where mobileno=@p0", mob);
+        var r = Api.Get("reguser", ("nm", "Chitra"), ("mobno", mob), ("email", "chitra-at-shop.example"), ("fulladd", "3 Hill Rd"), ("unm", "c" + Tag), ("pwd", "pw3"))[0];
+        Assert.Equal("3 Error: the request failed", r["id"] + " " + r["name"]);
+        Assert.Equal("Error: the request failed", (string)Api.Get("guestprdlistfetch", ("id", "8812001"), ("cnt", -1)).Single()["name"]);
+    }
+
+    [Fact] // J17: the business enquiry is mailed with the fields given, HTML-encoded
     public void J17_benq_mails_the_enquiry()
     {
         var nm = "Kiran" + Tag;
-        Api.Get("benq", ("nm", nm), ("mobno", "9812345678"), ("email", "kiran@biz.example"), ("fulladd", "4 Park St"), ("msg", "Need 40 hinges"), ("gstno", "27ABCDE1234F1Z5"));
+        Api.Get("benq", ("nm", nm), ("mobno", "9812345678"), ("email", "kiran@biz.example"), ("fulladd", "4 & 5 Park St"), ("msg", "Need 40 hinges, < 50"), ("gstno", "27ABCDE1234F1Z5"));
         var eml = Mail("Subject: Business Enquiery From " + nm);
         Assert.Contains("To: enquiry@store.example", eml);
-        Assert.Contains("<b>Name :</b> " + nm + "<br/><b>Mobile : </b>9812345678<br/><b>Email : </b> kiran@biz.example<br/><b>Address : </b> 4 Park St" +
-            "<br/><b>Message : </b> Need 40 hinges<br/><b>Gst No. : </b>27ABCDE1234F1Z5", eml);
+        Assert.Contains("<b>Name :</b> " + nm + "<br/><b>Mobile : </b>9812345678<br/><b>Email : </b> kiran@biz.example<br/><b>Address : </b> 4 &amp; 5 Park St" +
+            "<br/><b>Message : </b> Need 40 hinges, &lt; 50<br/><b>Gst No. : </b>27ABCDE1234F1Z5", eml);
     }
 
     [Fact] // J18: a vendor's orders with totals, and one order's lines

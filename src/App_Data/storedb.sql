@@ -46,7 +46,7 @@ CREATE TABLE vendorCategory_master (
 );
 
 -- Vendors. reguser fills it positionally (10 values, in this order):
---   vid, vname (nm), email, mobileno, address (fulladd), '' , unm (the code puts mobno here),
+--   vid, vname (nm), email, mobileno, address (fulladd), '' , unm,
 --   pwd, '' , stat ('Otp Pending', then 'Pending' after otpchk).
 -- vendordet reads SELECT * by name: vname, Mobileno, address, Email. updateuser sets vname, address.
 -- unnamed6 and unnamed9 are always '' and nothing names or reads them.

@@ -54,12 +54,16 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
 
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
         }
@@ -117,12 +121,16 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
 
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -176,12 +184,16 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
 
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -240,7 +252,7 @@ namespace WebApplication2.Controllers
 
                     try
                     {
-                        ds1 = Convert.ToDouble(dr["MRP"].ToString()) * (100 + disc) / 100;
+                        ds1 = Convert.ToDouble(dr["MRP"].ToString()) * (100 - disc) / 100;
                     }
                     catch
                     {
@@ -273,10 +285,14 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -325,7 +341,7 @@ namespace WebApplication2.Controllers
 
                     try
                     {
-                        ds1 = Convert.ToDouble(dr["MRP"].ToString()) * (100 + disc) / 100;
+                        ds1 = Convert.ToDouble(dr["MRP"].ToString()) * (100 - disc) / 100;
                     }
                     catch
                     {
@@ -359,10 +375,14 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -412,10 +432,14 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -481,11 +505,15 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -545,11 +573,15 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -805,11 +837,15 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Prddet()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 
@@ -859,10 +895,14 @@ namespace WebApplication2.Controllers
             {
                 records.Add(new Models.Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
 
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return records.ToList();
 

@@ -65,7 +65,7 @@ namespace WebApplication2.Controllers
                     double mrp = 0;
                     try
                     {
-                        mrp =  (Convert.ToDouble(dr["MRP"].ToString()) * (100 + disc) / 100);
+                        mrp =  (Convert.ToDouble(dr["MRP"].ToString()) * (100 - disc) / 100);
                     }
                     catch { }
                     int qyt = 1;
@@ -91,9 +91,13 @@ namespace WebApplication2.Controllers
             {
                 rn.Add(new Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id ="",                   
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return rn.ToList();
         }
@@ -140,9 +144,13 @@ namespace WebApplication2.Controllers
             {
                 rn.Add(new Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return rn.ToList();
         }
@@ -209,9 +217,13 @@ namespace WebApplication2.Controllers
             {
                 rn.Add(new Myclass()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id ="",
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return rn.ToList();
         }
@@ -230,6 +242,8 @@ namespace WebApplication2.Controllers
 
             cmd.Connection = con;
 
+            try
+            {
             con.Open();
             
             int i = 0;
@@ -263,6 +277,16 @@ namespace WebApplication2.Controllers
                 });
 
             }
+            else if (x2 != "")
+            {
+                rn.Add(new Myclass()
+                {
+                    id = "1",
+                    name = "Username Allready Registered",
+                    impcat = "",
+                });
+
+            }
             else
             {
                 int newid=1;
@@ -270,11 +294,11 @@ namespace WebApplication2.Controllers
                 {
                     cmd.CommandText = "select max(convert(int,vid)) from vendor_Master";
 
-                    newid = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
+                    newid = NextNumber(cmd);
                 }
                 catch
                 {
-
+                    throw;
                 }
                 
 
@@ -282,13 +306,13 @@ namespace WebApplication2.Controllers
                 try
                 {
                     cmd.CommandText = "insert into vendor_Master values('" + newid + "',@a,@b,@c,@d,@E,@f,@g,@h,'Otp Pending')";
-                    cmd.Parameters.AddWithValue("@a", nm);
-                    cmd.Parameters.AddWithValue("@b", email);
-                    cmd.Parameters.AddWithValue("@c", mobno);
-                    cmd.Parameters.AddWithValue("@d", fulladd);
+                    cmd.Parameters.AddWithValue("@a", nm ?? "");
+                    cmd.Parameters.AddWithValue("@b", email ?? "");
+                    cmd.Parameters.AddWithValue("@c", mobno ?? "");
+                    cmd.Parameters.AddWithValue("@d", fulladd ?? "");
                     cmd.Parameters.AddWithValue("@E", "");
-                    cmd.Parameters.AddWithValue("@f", mobno);
-                    cmd.Parameters.AddWithValue("@g", pwd);
+                    cmd.Parameters.AddWithValue("@f", unm ?? "");
+                    cmd.Parameters.AddWithValue("@g", pwd ?? "");
                     cmd.Parameters.AddWithValue("@h", "");
                     
                     cmd.ExecuteNonQuery();
@@ -362,9 +386,9 @@ namespace WebApplication2.Controllers
                        SmtpServer.Send(mail);
                         mail.Dispose();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        rn[0] = new Myclass() { id = "3", name = Fault(ex), impcat = "" };
                     }
 
 
@@ -375,12 +399,17 @@ namespace WebApplication2.Controllers
                     rn.Add(new Myclass()
                     {
                         id = "3",
-                        name = ex.ToString(),
+                        name = Fault(ex),
                         impcat = "",
                     });
                 }
             }
             con.Close();
+            }
+            finally
+            {
+                con.Close();
+            }
             return rn.ToList();
         }
         #endregion
@@ -425,8 +454,13 @@ namespace WebApplication2.Controllers
                 }
                 else
                 {
+                    SqlTransaction tr = con.BeginTransaction();
+                    cmd.Transaction = tr;
                     cmd.CommandText = "update vendor_master set stat='Pending' where vid=@uid";
                     cmd.ExecuteScalar();
+                    cmd.CommandText = "delete from otp_master where uid=@uid";
+                    cmd.ExecuteNonQuery();
+                    tr.Commit();
 
                     rn.Add(new Myclass()
                     {
@@ -452,6 +486,10 @@ namespace WebApplication2.Controllers
                 });
                 return rn.ToList();
             }
+            finally
+            {
+                con.Close();
+            }
         }
         [HttpGet]
         public IEnumerable<Myclass> benq(string nm, string mobno, string email, string fulladd, string msg, string gstno)
@@ -476,14 +514,14 @@ namespace WebApplication2.Controllers
 
                 string Str = string.Empty;
 
-                Str = "<b>Name :</b> " + nm;
+                Str = "<b>Name :</b> " + WebUtility.HtmlEncode(nm);
 
-                Str = Str + "<br/><b>Mobile : </b>" + mobno;
-                Str = Str + "<br/><b>Email : </b> " + email;
-                Str = Str + "<br/><b>Address : </b> " + fulladd;
-                Str = Str + "<br/><b>Message : </b> " + msg;
+                Str = Str + "<br/><b>Mobile : </b>" + WebUtility.HtmlEncode(mobno);
+                Str = Str + "<br/><b>Email : </b> " + WebUtility.HtmlEncode(email);
+                Str = Str + "<br/><b>Address : </b> " + WebUtility.HtmlEncode(fulladd);
+                Str = Str + "<br/><b>Message : </b> " + WebUtility.HtmlEncode(msg);
 
-                Str = Str + "<br/><b>Gst No. : </b>" + gstno;
+                Str = Str + "<br/><b>Gst No. : </b>" + WebUtility.HtmlEncode(gstno);
 
                 mail.Body = Str;
 
@@ -515,8 +553,8 @@ namespace WebApplication2.Controllers
             {
                 rn.Add(new Myclass()
                 {
-                    id = "3",
-                    name = "",
+                    id = "",
+                    name = Fault(ex),
                     impcat = "",
                 });
                 return rn.ToList();
@@ -663,9 +701,13 @@ namespace WebApplication2.Controllers
             {
                 efg.Add(new Prddet()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id ="",
                 });
+            }
+            finally
+            {
+                de.Close();
             }
             return efg.ToList();
         }
@@ -752,7 +794,7 @@ namespace WebApplication2.Controllers
 
                 }
 
-                x4 = x4 * (100 + userdisc) / 100;
+                x4 = x4 * (100 - userdisc) / 100;
 
                 string x5 = "";
                 int qyt = 1;
@@ -839,9 +881,13 @@ namespace WebApplication2.Controllers
             {
                 efg.Add(new Prddet()
                 {
-                    name = ex.ToString(),
+                    name = Fault(ex),
                     id = "",
                 });
+            }
+            finally
+            {
+                de.Close();
             }
             return efg.ToList();
         }
