@@ -14,6 +14,7 @@ public class ProbeTests
         var text = Pdf.Text(pdf);
         Assert.Contains("Sauda Details", text);
         Assert.Contains("Date", text);
+        Assert.Matches(@"Party Name\s+Item Name\s+Weight/\s*Rate", text);
         Assert.Contains("(A5)", Pdf.Info(pdf));
     }
 }

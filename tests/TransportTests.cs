@@ -137,4 +137,14 @@ public class TransportTests
         Assert.Equal("Ok", (string)Api.Get("transimgadd", ("tno", t))[0]["col1"]);
         Assert.Equal(img, File.ReadAllBytes(Path.Combine(dir, t + ".jpg")));
     }
+
+    [Fact] // a stop sent without up, address and vehicle number is still recorded, with them empty
+    public void Deliveryinsert_records_a_stop_sent_without_up_address_and_vehicle()
+    {
+        var uid = U(); var t = T();
+        Trip(t, "1", uid, "Pending");
+        Assert.Equal("Ok", (string)Api.Post("deliveryinsert", new { col1 = t, col2 = "1", col3 = uid, col7 = "11", col8 = "0" }));
+        Assert.Equal(1L, Convert.ToInt64(S("select count(*) from Vehicle_delmaster where tno=@p0 and up='' and uadd='' and vno=''", t)));
+        Assert.Equal("Confirmed", S("select stat from Vehicle_Tripmaster where tno=@p0", t));
+    }
 }

@@ -30,6 +30,7 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             int i = 0; bool f = false;
             Order p = new Order();
+            try {
             cmd.Connection = cn;
             cn.Open();
 
@@ -50,6 +51,7 @@ namespace WebApplication2.Controllers
 
 
 
+            } finally { cn.Close(); }
             return columnsList.ToList();
         }
 
@@ -88,19 +90,21 @@ namespace WebApplication2.Controllers
                     try
                     {
                         cmd.CommandText = "SELECT max(Convert(int,t_no)) FROM  ledger";
-                        tno = (Convert.ToInt32(cmd.ExecuteScalar().ToString()) + 1).ToString();
+                        tno = NextNumber(cmd).ToString();
                     }
                     catch
-                    { }
+                    { throw; }
                 }
+                SqlTransaction tr = cn.BeginTransaction();
+                cmd.Transaction = tr;
                 cmd.CommandText = "insert into Vehicle_delmaster values(@t,@s,@p,@a,@b,@c,@d,@e,'" + tno + "', convert(varchar," + istTime.ToString("yyyyMMdd") + ",1),'" + istTime.ToString("HH:mm:ss") + "')";
                 {
                     cmd.Parameters.AddWithValue("@t", ord[0].col1 ?? "");
                     cmd.Parameters.AddWithValue("@s", ord[0].col2 ?? "");
                     cmd.Parameters.AddWithValue("@p", ord[0].col3 ?? "");
-                    cmd.Parameters.AddWithValue("@a", ord[0].col4);
-                    cmd.Parameters.AddWithValue("@b", ord[0].col5);
-                    cmd.Parameters.AddWithValue("@c", ord[0].col6);
+                    cmd.Parameters.AddWithValue("@a", ord[0].col4 ?? "");
+                    cmd.Parameters.AddWithValue("@b", ord[0].col5 ?? "");
+                    cmd.Parameters.AddWithValue("@c", ord[0].col6 ?? "");
                     cmd.Parameters.AddWithValue("@d", ord[0].col7 ?? "");
                     cmd.Parameters.AddWithValue("@e", ord[0].col8 ?? "");
 
@@ -115,13 +119,13 @@ namespace WebApplication2.Controllers
                     cmd.CommandText = "Select count(*) from Vehicle_Tripmaster where tno=@t ";
                     cnt2 = Convert.ToInt32(cmd.ExecuteScalar().ToString());
                 }
-                catch { }
+                catch { throw; }
                 try
                 {
                     cmd.CommandText = "Select count(*) from Vehicle_delmaster where tno=@t ";
                     cnt1 = Convert.ToInt32(cmd.ExecuteScalar().ToString());
                 }
-                catch { }
+                catch { throw; }
                 if (cnt1 >= cnt2)
                 {
                     cmd.CommandText = "insert into vehicle_compmaster values(@t)";
@@ -133,12 +137,17 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.AddWithValue("@v", ord[0].col6 ?? "");
                     cmd.CommandText = "insert into ledger(t_no, t_date, pa_no,description, dr_amt,  vtype,pmode) values('" + tno + "',convert(varchar," + istTime.ToString("yyyyMMdd") + ",1), @p, 'Trip Freight Vno. ' + @v,'" + paid + "','Adv','')"; cmd.ExecuteNonQuery();
                 }
+                tr.Commit();
 
 
             }
             catch (Exception ex)
             {
-                return ex.ToString();
+                return Fault(ex);
+            }
+            finally
+            {
+                cn.Close();
             }
             return "Ok";
         }
@@ -159,16 +168,17 @@ namespace WebApplication2.Controllers
             DateTime istTime = TimeZoneInfo.ConvertTime(utcTime, istZone);
             string date = istTime.ToString("yyyyMMdd");
             Order p = new Order();
+            try {
             cmd.Connection = cn;
             cn.Open();
             tno = "1";
                 try
                 {
                     cmd.CommandText = "SELECT max(Convert(int,t_no)) FROM  ledger";
-                    tno = (Convert.ToInt32(cmd.ExecuteScalar().ToString())+1).ToString();
+                    tno = NextNumber(cmd).ToString();
                 }
                 catch
-                { }
+                { throw; }
             cmd.CommandText = "insert into ledger(t_no, t_date, pa_no,description, cr_amt,  vtype,pmode) values('"+tno+ "',convert(varchar,"+istTime.ToString("yyyyMMdd")+",1), @u, @a,@m,@b,'')";
             cmd.Parameters.AddWithValue("@u", uid ?? "");
             cmd.Parameters.AddWithValue("@m", amt ?? "");
@@ -193,6 +203,7 @@ namespace WebApplication2.Controllers
             });
 
 
+            } finally { cn.Close(); }
             return columnsList.ToList();
         }
 
@@ -202,6 +213,8 @@ namespace WebApplication2.Controllers
             List<Trip_Deatails> columnsList = new List<Trip_Deatails>();
             //Uploading the file
             String server = ConfigurationManager.AppSettings["FtpServer"];
+            if (tno != null && (tno.Contains("/") || tno.Contains("\\") || tno.Contains("..")))
+                throw new ArgumentException("tno is not a file name");
 
             //Assigning the url of the imae to a string
             String url = ConfigurationManager.AppSettings["FileStorageUrl"] + "ttimg"+tno+".jpg?alt=media";
@@ -246,16 +259,17 @@ namespace WebApplication2.Controllers
             DateTime istTime = TimeZoneInfo.ConvertTime(utcTime, istZone);
             string date = istTime.ToString("yyyyMMdd");
             Order p = new Order();
+            try {
             cmd.Connection = cn;
             cn.Open();
             tno = "1";
             try
             {
                 cmd.CommandText = "SELECT max(Convert(int,t_no)) FROM  ledger";
-                tno = (Convert.ToInt32(cmd.ExecuteScalar().ToString())+1).ToString();
+                tno = NextNumber(cmd).ToString();
             }
             catch
-            { }
+            { throw; }
 
             cmd.CommandText = "insert into ledger(t_no, t_date, pa_no,description, dr_amt,  vtype,pmode) values('" + tno + "',convert(varchar," + istTime.ToString("yyyyMMdd") + ",1), @u, @a,@m,@b,'')";
             cmd.Parameters.AddWithValue("@u", uid ?? "");
@@ -281,6 +295,7 @@ namespace WebApplication2.Controllers
             });
 
 
+            } finally { cn.Close(); }
             return columnsList.ToList();
         }
         [HttpGet]
@@ -490,7 +505,7 @@ namespace WebApplication2.Controllers
                     try
                     {
 
-                        cmd.CommandText = "select sum(convert(float,weight)) from item_ledger where ono=@n  and compid=@c and ISNUMERIC(cr_qty)=1 ";
+                        cmd.CommandText = "select sum(convert(float,weight)) from item_ledger where ono=@n  and compid=@c and ISNUMERIC(cr_qty)=1 and ISNUMERIC(weight)=1 ";
                         dpkg = Convert.ToDouble(cmd.ExecuteScalar().ToString());
                     }
                     catch
@@ -513,6 +528,10 @@ namespace WebApplication2.Controllers
             }
             catch
             { }
+            finally
+            {
+                cn.Close();
+            }
             return columnsList.ToList();
         }
     }

@@ -124,6 +124,7 @@ namespace WebApplication2.Controllers
                     para3.ExtraParagraphSpace = 2;
                     para3.SpacingAfter = 2;
                     cell.AddElement(para3);
+                    tableLayout.AddCell(cell);
 
                     cell = new PdfPCell();
                     para3 = new Paragraph();
@@ -140,6 +141,7 @@ namespace WebApplication2.Controllers
                     para3.ExtraParagraphSpace = 2;
                     para3.SpacingAfter = 2;
                     cell.AddElement(para3);
+                    tableLayout.AddCell(cell);
 
                     cell = new PdfPCell();
                     para3 = new Paragraph();
@@ -156,6 +158,7 @@ namespace WebApplication2.Controllers
                     para3.ExtraParagraphSpace = 2;
                     para3.SpacingAfter = 2;
                     cell.AddElement(para3);
+                    tableLayout.AddCell(cell);
                     tableLayout.WidthPercentage = 100;
                     dc.Add(tableLayout);
 
@@ -166,7 +169,7 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                return ex.ToString();
+                return Fault(ex);
             }
         }
         [HttpGet]
@@ -231,7 +234,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                sndinddetails.Add(new Myclass() { name = ex.ToString(), id = "" });
+                sndinddetails.Add(new Myclass() { name = Fault(ex), id = "" });
+            }
+            finally
+            {
+                conn.Close();
             }
             return sndinddetails.ToList();
         }
@@ -270,7 +277,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                sndinddetails.Add(new Myclass() { name = ex.ToString(), id = "" });
+                sndinddetails.Add(new Myclass() { name = Fault(ex), id = "" });
+            }
+            finally
+            {
+                conn.Close();
             }
             return sndinddetails.ToList();
         }
@@ -309,7 +320,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                sndinddetails.Add(new Myclass() { name = ex.ToString(), id = "" });
+                sndinddetails.Add(new Myclass() { name = Fault(ex), id = "" });
+            }
+            finally
+            {
+                conn.Close();
             }
             return sndinddetails.ToList();
         }
@@ -360,7 +375,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                sndinddetails.Add(new Myclass() { name = ex.Message, id = "", impcat = "" });
+                sndinddetails.Add(new Myclass() { name = Fault(ex), id = "", impcat = "" });
+            }
+            finally
+            {
+                conn.Close();
             }
 
             return sndinddetails.ToList();
@@ -381,6 +400,7 @@ namespace WebApplication2.Controllers
                 bool valid = false;
                 Order MyOrder = new Order();
                 
+                try {
                 conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
                 myCmd.Connection = conn;
                 
@@ -394,6 +414,7 @@ namespace WebApplication2.Controllers
                 }
                 conn.Close();
              
+                } finally { conn.Close(); }
             return sndinddetails.ToList();
         }
 
@@ -419,6 +440,7 @@ namespace WebApplication2.Controllers
             todt = todt.Replace(@".", "");
             Order MyOrder = new Order();
 
+            try {
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
             myCmd.Connection = conn;
 
@@ -443,6 +465,7 @@ namespace WebApplication2.Controllers
             }
             conn.Close();
 
+            } finally { conn.Close(); }
             return sndinddetails.ToList();
         }
 
@@ -460,6 +483,7 @@ namespace WebApplication2.Controllers
             bool valid = false;
             Order MyOrder = new Order();
 
+            try {
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
             myCmd.Connection = conn;
 
@@ -505,6 +529,7 @@ namespace WebApplication2.Controllers
             }
             conn.Close();
 
+            } finally { conn.Close(); }
             return sndinddetails.ToList();
        
             
@@ -530,6 +555,7 @@ namespace WebApplication2.Controllers
             todt = todt.Replace(@".", "");
             Order MyOrder = new Order();
 
+            try {
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["quareto"].ConnectionString;
             myCmd.Connection = conn;
 
@@ -580,6 +606,7 @@ namespace WebApplication2.Controllers
             }
             conn.Close();
 
+            } finally { conn.Close(); }
             return sndinddetails.ToList();
 
         }
