@@ -68,10 +68,17 @@ public class BrokersTests
         return Db.Scalar(B, "select max(convert(int,TNO)) from item_ledger where ono=@p0 and compid=@p1", ono, c.Id).ToString();
     }
 
-    static JToken Pay(Co c, string itno, string amt, string balamt, string vatav = "0") =>
+    static JToken Pay(Co c, string itno, string amt, string balamt, string vatav = "0", string remark = "part") =>
         Api.Get("paymentsave", ("pano", c.Seller), ("opano", c.Buyer), ("ono", ""), ("bno", "B1"), ("bamt", balamt), ("bdt", "2024-03-01"),
             ("pmode", "Cheque"), ("cno", "CH1"), ("bank", "SBI"), ("vatav", vatav), ("fr", "0"), ("odisc", "0"), ("amt", amt), ("itno", itno),
-            ("compid", c.Id), ("balamt", balamt), ("paydt", T), ("remark", "part"))[0]["oid"];
+            ("compid", c.Id), ("balamt", balamt), ("paydt", T), ("remark", remark))[0]["oid"];
+
+    static JToken Update(Co c, string tno, string amt, string balamt, string remark) =>
+        Api.Get("paymentupdate", ("tno", tno), ("pano", ""), ("opano", ""), ("ono", ""), ("bno", "B1"), ("bamt", "50000"), ("bdt", "2024-03-01"),
+            ("pmode", "NEFT"), ("cno", ""), ("bank", "HDFC"), ("vatav", "0"), ("fr", "0"), ("odisc", "0"), ("amt", amt), ("itno", ""),
+            ("compid", c.Id), ("balamt", balamt), ("remark", remark))[0]["oid"];
+
+    static string LastDelivery(Co c, string ono) => Db.Scalar(B, "select max(convert(int,TNO)) from item_ledger where ono=@p0 and compid=@p1", ono, c.Id).ToString();
 
     static object Count(string table, string where, params object[] v) => Db.Scalar(B, $"select count(*) from {table} where {where}", v);
 
@@ -154,6 +161,20 @@ public class BrokersTests
             string.Join("|", new[] { "shtype", "seller", "purchase", "puradd", "purcnt", "purgstno", "purfssaino", "productnm", "price" }.Select(k => (string)w[k])));
         Assert.Equal(int.Parse(((string)w["ono"])[2..]) + 1, int.Parse(((string)r[1]["ono"])[2..]));
         AssertRows(c, ((string)r[1]["ono"])[2..], "25");
+    }
+
+    [Fact]
+    public void Deals_deliveries_and_payments_entered_at_once_get_numbers_of_their_own()
+    {
+        var c = Company("u");
+        var onos = Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).Select(i => (string)Api.Post("orderinsert2", Deal(c))[0]["ono"]).ToList();
+        Assert.Equal(8, onos.Distinct().Count());
+        var t = onos[0][2..];
+        Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).ForAll(i => Assert.Equal("OK", (string)Del("DELSAVE", c, t, "5", "5000", "1", T)));
+        Assert.Equal(8L, Convert.ToInt64(Db.Scalar(B, "select count(distinct tno) from item_ledger where ono=@p0 and compid=@p1", t, c.Id)));
+        var d = Db.Scalar(B, "select max(convert(int,TNO)) from item_ledger where ono=@p0 and compid=@p1", t, c.Id).ToString();
+        Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).ForAll(i => Assert.Equal("OK", (string)Pay(c, d, "100", "50000")));
+        Assert.Equal(8L, Convert.ToInt64(Db.Scalar(B, "select count(distinct tno) from payment_register where itno=@p0 and compid=@p1", d, c.Id)));
     }
 
     [Fact]
@@ -249,6 +270,48 @@ public class BrokersTests
         Assert.Equal("40", Db.Scalar(B, "select cr_qty from item_ledger where tno=@p0", d));
     }
 
+    [Fact] // a delivery edit whose re-insert fails leaves the delivery, its closing and its reminder as they were
+    public void Failed_delivery_edit_changes_nothing()
+    {
+        var c = Company("x");
+        var t = Enter(c);
+        Assert.Equal("OK", (string)Del("DELSAVE1", c, t, "40", "50000", "0", T, ("remdt", T)));
+        var d = LastDelivery(c, t);
+        Assert.Equal("Error: the request failed", (string)Del("DELEDIT1", c, t, "45", "56000", "0", T, ("tno", d), ("remdt", "20 Feb 2024")));
+        Assert.Equal("40", Db.Scalar(B, "select cr_qty from item_ledger where tno=@p0 and compid=@p1", d, c.Id));
+        Assert.Equal("1 1", $"{Count("tot_bill", "ono=@p0 and compid=@p1", t, c.Id)} {Count("pay_reminder", "tno=@p0 and compid=@p1", d, c.Id)}");
+    }
+
+    [Fact] // bill number, vehicle number and reminder date left empty: the delivery is saved and edited without them
+    public void Delivery_with_empty_bill_vehicle_and_reminder_is_saved()
+    {
+        var c = Company("y");
+        var t = Enter(c);
+        Assert.Equal("OK", (string)Api.Get("DELSAVE", ("compid", c.Id), ("oid", t), ("pano", c.Seller), ("opano", c.Buyer), ("pid", "W1"), ("qty", "40"),
+            ("wt", "10"), ("rate", "2500"), ("bhada", "100"), ("bhadatype", "Paid"), ("netamt", "50000"), ("bdt", T), ("bno", ""), ("vno", ""),
+            ("oexp", "10"), ("remwt", "60"))[0]["PNM"]);
+        Assert.Equal(1L, Convert.ToInt64(Count("item_ledger", "ono=@p0 and compid=@p1 and billno='' and vno=''", t, c.Id)));
+        Assert.Equal("OK", (string)Del("DELSAVE1", c, t, "20", "25000", "40", T, ("remdt", "")));
+        var d = LastDelivery(c, t);
+        Assert.Equal("OK", (string)Del("DELEDIT1", c, t, "25", "31000", "35", T, ("tno", d), ("remdt", "")));
+        Assert.Equal("25", Db.Scalar(B, "select cr_qty from item_ledger where tno=@p0 and compid=@p1", d, c.Id));
+        Assert.Equal(0L, Convert.ToInt64(Count("pay_reminder", "tno=@p0", d)));
+    }
+
+    [Fact] // a failing request answers a plain error text, not the exception
+    public void Failures_answer_a_plain_error_text()
+    {
+        const string E = "Error: the request failed";
+        Assert.Equal(E, (string)Api.Post("orderinsert"));
+        Assert.Equal(E, (string)Api.Post("orderinsert1"));
+        Assert.Equal(E, (string)Assert.Single(Api.Post("orderinsert2", new object[] { null }))["ono"]);
+        Assert.Equal(E, (string)Assert.Single(Api.Get("saleorder", ("frdt", "x"), ("todt", T), ("pano", "1"), ("compid", "none")))["oid"]);
+        var c = Company("z");
+        var d = Deliver(c, Enter(c), "40");
+        Db.Exec(B, "update item_ledger set billdt=NULL where tno=@p0 and compid=@p1", d, c.Id);
+        Assert.Equal(E, (string)Api.Get("delpendingpaymentdetfetch", ("compid", c.Id), ("oid", d)).Single()["oid"]);
+    }
+
     [Fact]
     public void J28_delivery_lists_and_details()
     {
@@ -291,14 +354,36 @@ public class BrokersTests
         Assert.Equal("OK", (string)Pay(c, d, "20000", "50000"));
         var p = Db.Scalar(B, "select tno from payment_register where itno=@p0 and compid=@p1", d, c.Id).ToString();
         Assert.Equal(c.Seller + c.Buyer + "20000" + d, Db.Scalar(B, "select pano+opno+amount+itno from payment_register where tno=@p0", p));
-        var u = Api.Get("paymentupdate", ("tno", p), ("pano", ""), ("opano", ""), ("ono", ""), ("bno", "B1"), ("bamt", "50000"), ("bdt", "2024-03-01"),
-            ("pmode", "NEFT"), ("cno", ""), ("bank", "HDFC"), ("vatav", "0"), ("fr", "0"), ("odisc", "0"), ("amt", "50000"), ("itno", ""),
-            ("compid", c.Id), ("balamt", "50000"), ("remark", "full"));
-        Assert.Equal("OK", (string)u[0]["oid"]);
+        Assert.Equal("OK", (string)Update(c, p, "50000", "50000", "full"));
         Assert.Equal(c.Seller + c.Buyer + "50000" + d + "HDFC", Db.Scalar(B, "select pano+opno+amount+itno+bank from payment_register where tno=@p0", p));
         Assert.Equal(1L, Convert.ToInt64(Count("bill_payment", "tno=@p0 and compid=@p1", d, c.Id)));
         Assert.Equal("OK", (string)Api.Get("paymentdelete", ("compid", c.Id), ("tno", p))[0]["bhada"]);
         Assert.Equal("0 0", $"{Count("payment_register", "tno=@p0", p)} {Count("bill_payment", "tno=@p0", d)}");
+    }
+
+    [Fact]
+    public void Payments_without_a_remark_are_saved_and_updated()
+    {
+        var c = Company("v");
+        var d = Deliver(c, Enter(c), "40");
+        Assert.Equal("OK", (string)Pay(c, d, "20000", "50000", remark: ""));
+        var p = Db.Scalar(B, "select tno from payment_register where itno=@p0 and compid=@p1", d, c.Id).ToString();
+        Assert.Equal("OK", (string)Update(c, p, "30000", "50000", ""));
+        Assert.Equal("30000HDFC", Db.Scalar(B, "select amount+bank from payment_register where tno=@p0 and compid=@p1", p, c.Id));
+    }
+
+    [Fact] // a payment without its balance is refused, and a refused update leaves the old payment as it was
+    public void A_payment_without_a_balance_changes_nothing()
+    {
+        var c = Company("w");
+        var d = Deliver(c, Enter(c), "40");
+        Assert.Equal("Error: the request failed", (string)Pay(c, d, "20000", ""));
+        Assert.Equal("0 0", $"{Count("payment_register", "itno=@p0 and compid=@p1", d, c.Id)} {Count("bill_payment", "tno=@p0 and compid=@p1", d, c.Id)}");
+        Assert.Equal("OK", (string)Pay(c, d, "20000", "50000"));
+        var p = Db.Scalar(B, "select tno from payment_register where itno=@p0 and compid=@p1", d, c.Id).ToString();
+        Assert.Equal("Error: the request failed", (string)Update(c, p, "50000", "", "full"));
+        Assert.Equal("20000SBI", Db.Scalar(B, "select amount+bank from payment_register where tno=@p0 and compid=@p1", p, c.Id));
+        Assert.Equal(0L, Convert.ToInt64(Count("bill_payment", "tno=@p0", d)));
     }
 
     [Fact]

@@ -41,11 +41,11 @@ namespace WebApplication2.Controllers
                     try
                     {
                         cmd.CommandText = "select max(Convert(int,pid)) from pdf_master";
-                        sno = (Convert.ToInt32(cmd.ExecuteScalar()) + 1).ToString();
+                        sno = NextNumber(cmd).ToString();
                     }
                     catch
                     {
-                        sno = "1";
+                        throw;
 
                     }
                     cmd.CommandText = "insert into pdf_master values('" + sno.ToString() + "')";
@@ -75,7 +75,7 @@ namespace WebApplication2.Controllers
                     }
                     catch (Exception ex)
                     {
-                        wr = ex.ToString();
+                        wr = "";
                     }
 
                     string add;
@@ -261,11 +261,11 @@ namespace WebApplication2.Controllers
                                 try
                             {
                                 cmd.CommandText = "select max(Convert(int,tno)) from sale_register";
-                                sr = (Convert.ToInt32(cmd.ExecuteScalar()) + 1).ToString();
+                                sr = NextNumber(cmd).ToString();
                             }
                             catch
                             {
-                                sr = "1";
+                                throw;
 
                             }
                               
@@ -724,12 +724,15 @@ namespace WebApplication2.Controllers
                                 cmd.Parameters.AddWithValue("@terms", ord[i].terms ?? "");
 
                                 //insert in sale_register table
+                                SqlTransaction tr = conn.BeginTransaction();
+                                cmd.Transaction = tr;
                                 cmd.CommandText = "insert into sale_register values (Convert(varchar," + indianTime.ToString("yyyyMMdd") + ",1), @tno, @spaid, @ppaid, @pid, @qty, @price, @sbkg, '0', '', @pkg, @sbc, @compid, '', 'Pending', @wt, @brand, @terms, convert(varchar," + sautadate1 + ",1))";
                                 cmd.ExecuteNonQuery();
 
                                 //insert in  purchase_register
                                 cmd.CommandText = "insert into Purchase_register values(Convert(varchar," + indianTime.ToString("yyyyMMdd") + ",1), @tno, @ppaid, @spaid, @pid, @qty, @price, @pbkg, '0', '', @pkg, @pbc, @compid, '', 'Pending', @wt, @brand, @terms, convert(varchar," + sautadate1 + ",1))";
                                 cmd.ExecuteNonQuery();
+                                tr.Commit();
 
 
 
@@ -782,8 +785,12 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                return ex.ToString();
+                return Fault(ex);
 
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 

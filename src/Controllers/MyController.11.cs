@@ -76,7 +76,7 @@ namespace WebApplication2.Controllers
                 catch (Exception ex)
                 {
 
-                    brokername = ex.ToString();
+                    brokername = "";
                 }
                 string brokeradd = "";
                 try
@@ -104,24 +104,24 @@ namespace WebApplication2.Controllers
                     try
                     {
                         cmd.CommandText = "select max(Convert(int,pid)) from pdf_master";
-                        mid1 = (Convert.ToInt32(cmd.ExecuteScalar()) + 1).ToString();
+                        mid1 = NextNumber(cmd).ToString();
                     }
                     catch
                     {
-                        mid1 = "1";
+                        throw;
                     }
 
                     cmd.CommandText = "insert into pdf_master values('" + mid1.ToString() + "')";
                     cmd.ExecuteNonQuery();
-                    if (Directory.Exists(HttpContext.Current.Server.MapPath("images/orderdeta/" + ord[0].compid)))
+                    if (Directory.Exists(CompanyFolder(HttpContext.Current.Server.MapPath("images/orderdeta/"), ord[0].compid)))
                     {
 
                     }
                     else
                     {
-                        Directory.CreateDirectory(System.Web.HttpContext.Current.Server.MapPath("images/orderdeta/" + ord[0].compid));
+                        Directory.CreateDirectory(CompanyFolder(System.Web.HttpContext.Current.Server.MapPath("images/orderdeta/"), ord[0].compid));
                     }
-                    fpth = System.Web.HttpContext.Current.Server.MapPath("images/orderdeta/" + ord[0].compid) + "/" + mid1 + ".pdf";
+                    fpth = CompanyFolder(System.Web.HttpContext.Current.Server.MapPath("images/orderdeta/"), ord[0].compid) + "/" + mid1 + ".pdf";
 
                     using (FileStream newp = new FileStream(fpth, FileMode.Create, FileAccess.Write))
                     {
@@ -258,11 +258,11 @@ namespace WebApplication2.Controllers
                             try
                             {
                                 cmd.CommandText = "select max(Convert(int,tno)) from sale_register";
-                                Tno = (Convert.ToInt32(cmd.ExecuteScalar()) + 1).ToString();
+                                Tno = NextNumber(cmd).ToString();
                             }
                             catch
                             {
-                                Tno = "1";
+                                throw;
                             }
 
                             float[] widths = new float[] { 20f, 75f };
@@ -703,10 +703,13 @@ namespace WebApplication2.Controllers
                                 pdate = Convert.ToDateTime(ord[mat].sdt).ToString("yyyyMMdd");
                             }
                             catch { }
+                            SqlTransaction tr = dc.BeginTransaction();
+                            cmd.Transaction = tr;
                             cmd.CommandText = "insert into sale_register values (Convert(varchar," + indiantime.ToString("yyyyMMdd") + ",1), '" + Tno + "',@spaid,@ppaid,@pid,@qty,@price,@sbkg,'0','',@pkg,@sbc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pdate + ",1))";
                             cmd.ExecuteNonQuery();
                             cmd.CommandText = "insert into Purchase_register values(Convert(varchar," + indiantime.ToString("yyyyMMdd") + ",1), '" + Tno + "',@ppaid,@spaid,@pid,@qty,@price,@pbkg,'0','',@pkg,@pbc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pdate + ",1))";
                             cmd.ExecuteNonQuery();
+                            tr.Commit();
 
                             s1.Add(new Whatsappdeta { ono = "api/My/images/orderdeta/" + ord[0].compid + "/" + mid1, shtype = shtype });
                         }
@@ -772,11 +775,11 @@ namespace WebApplication2.Controllers
                         try
                         {
                             cmd.CommandText = "select max(Convert(int,tno)) from sale_register";
-                            Tno = (Convert.ToInt32(cmd.ExecuteScalar()) + 1).ToString();
+                            Tno = NextNumber(cmd).ToString();
                         }
                         catch
                         {
-                            Tno = "1";
+                            throw;
                         }
 
                         string pdate = indiantime.ToString("yyyyMMdd");
@@ -786,10 +789,13 @@ namespace WebApplication2.Controllers
                             pdate = Convert.ToDateTime(ord[mat].sdt).ToString("yyyyMMdd");
                         }
                         catch { }
+                        SqlTransaction tr = dc.BeginTransaction();
+                        cmd.Transaction = tr;
                         cmd.CommandText = "insert into sale_register values (Convert(varchar," + indiantime.ToString("yyyyMMdd") + ",1), '" + Tno + "',@spaid,@ppaid,@pid,@qty,@price,@sbkg,'0','',@pkg,@sbc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pdate + ",1))";
                         cmd.ExecuteNonQuery();
                         cmd.CommandText = "insert into Purchase_register values(Convert(varchar," + indiantime.ToString("yyyyMMdd") + ",1), '" + Tno + "',@ppaid,@spaid,@pid,@qty,@price,@pbkg,'0','',@pkg,@pbc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pdate + ",1))";
                         cmd.ExecuteNonQuery();
+                        tr.Commit();
 
                         s1.Add(new Whatsappdeta { ono = initial + Tno, odt = indiantime.ToString("dd-MMM-yy"), seller = ord[0].SPANM, purchase = ord[mat].PPANM, puradd = purpaaddress, purcnt = purchaseaddress, purgstno = purgstno, purfssaino = purfssaino, productnm = ord[mat].PNM, brand = ord[mat].brand, pkg = ord[mat].pkg, price = ord[mat].price, qty = ord[mat].qty, wt = ord[mat].wt, sdt = ord[mat].sdt, terms = ord[mat].terms, shtype = shtype });
 
@@ -801,9 +807,13 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                s1.Add(new Whatsappdeta { ono = ex.ToString() });
+                s1.Add(new Whatsappdeta { ono = Fault(ex) });
                 return s1.ToList();
 
+            }
+            finally
+            {
+                dc.Close();
             }
 
 

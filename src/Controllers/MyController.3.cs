@@ -62,7 +62,7 @@ namespace WebApplication2.Controllers
                     double wt = 0.0;
                     try
                     {
-                        cmd.CommandText = "select sum(convert(float,wEIGHt)) from item_ledger where ono=@ono  and compid=@compid and pno=@pno and ISNUMERIC(cr_qty)=1 ";
+                        cmd.CommandText = "select sum(convert(float,wEIGHt)) from item_ledger where ono=@ono  and compid=@compid and pno=@pno and ISNUMERIC(cr_qty)=1 and ISNUMERIC(wEIGHt)=1 ";
                         cmd.Parameters.Clear();
                         cmd.Parameters.AddWithValue("@ono", dr["bill_num"].ToString());
                         cmd.Parameters.AddWithValue("@compid", compid ?? "");
@@ -78,7 +78,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                saudadet.Add(new Orderdet() { oid = ex.ToString() });
+                saudadet.Add(new Orderdet() { oid = Fault(ex) });
+            }
+            finally
+            {
+                conn.Close();
             }
             return saudadet.ToList();
         }
@@ -112,11 +116,11 @@ namespace WebApplication2.Controllers
                 try
                 {
                     cmd.CommandText = "select max(Convert(int,TNO)) from item_ledger";
-                    tno = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
+                    tno = NextNumber(cmd);
                 }
                 catch
                 {
-                    tno = 1;
+                    throw;
                 }
                 cmd.CommandText = "insert into item_ledger(TNO,t_date,ono,sid,pid,pno,cr_qty,rate,bhada,bhadatype,netamt,billdt,billno,compid,vno,othexp,weight  ) values(@tno, convert(varchar,@tdate,1), @oid,@pano,@opano,@pid,@qty,@rate,@bhada,@bhadatype,@netamt,@bdt,@bno,@compid, @vno, @oexp,@wt)";
                 cmd.Parameters.AddWithValue("@tno", tno.ToString());
@@ -131,9 +135,9 @@ namespace WebApplication2.Controllers
                 cmd.Parameters.AddWithValue("@bhadatype", bhadatype ?? "");
                 cmd.Parameters.AddWithValue("@netamt", netamt ?? "");
                 cmd.Parameters.AddWithValue("@bdt", bdt ?? "");
-                cmd.Parameters.AddWithValue("@bno", bno);
+                cmd.Parameters.AddWithValue("@bno", bno ?? "");
                 cmd.Parameters.AddWithValue("@compid", compid ?? "");
-                cmd.Parameters.AddWithValue("@vno", vno);
+                cmd.Parameters.AddWithValue("@vno", vno ?? "");
                 cmd.Parameters.AddWithValue("@oexp", oexp ?? "");
                 cmd.Parameters.AddWithValue("@wt", wt ?? "");
                 cmd.ExecuteNonQuery();
@@ -163,7 +167,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                saudadet.Add(new Orderdet() { PNM = ex.ToString() });
+                saudadet.Add(new Orderdet() { PNM = Fault(ex) });
+            }
+            finally
+            {
+                conn.Close();
             }
             return saudadet.ToList();
         }
@@ -197,11 +205,11 @@ namespace WebApplication2.Controllers
                 try
                 {
                     cmd.CommandText = "select max(Convert(int,TNO)) from item_ledger";
-                    tno = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
+                    tno = NextNumber(cmd);
                 }
                 catch
                 {
-                    tno = 1;
+                    throw;
                 }
                 cmd.CommandText = "insert into item_ledger(TNO,t_date,ono,sid,pid,pno,cr_qty,rate,bhada,bhadatype,netamt,billdt,billno,compid,vno,othexp,weight  ) values(@tno, convert(varchar,@tdate,1), @oid,@pano,@opano,@pid,@qty,@rate,@bhada,@bhadatype,@netamt,@bdt,@bno,@compid, @vno, @oexp,@wt)";
                 cmd.Parameters.AddWithValue("@tno", tno.ToString());
@@ -216,9 +224,9 @@ namespace WebApplication2.Controllers
                 cmd.Parameters.AddWithValue("@bhadatype", bhadatype ?? "");
                 cmd.Parameters.AddWithValue("@netamt", netamt ?? "");
                 cmd.Parameters.AddWithValue("@bdt", bdt ?? "");
-                cmd.Parameters.AddWithValue("@bno", bno);
+                cmd.Parameters.AddWithValue("@bno", bno ?? "");
                 cmd.Parameters.AddWithValue("@compid", compid ?? "");
-                cmd.Parameters.AddWithValue("@vno", vno);
+                cmd.Parameters.AddWithValue("@vno", vno ?? "");
                 cmd.Parameters.AddWithValue("@oexp", oexp ?? "");
                 cmd.Parameters.AddWithValue("@wt", wt ?? "");
                 cmd.ExecuteNonQuery();
@@ -240,7 +248,7 @@ namespace WebApplication2.Controllers
                     cmd.ExecuteNonQuery();
                     cmd.Parameters.Clear();
                 }
-                if (remdt!="")
+                if ((remdt ?? "") != "")
                 {
                     remdt = remdt.Replace("/", "");
                     remdt = remdt.Replace("-", "");
@@ -258,7 +266,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                saudadet.Add(new Orderdet() { PNM = ex.ToString() });
+                saudadet.Add(new Orderdet() { PNM = Fault(ex) });
+            }
+            finally
+            {
+                conn.Close();
             }
             return saudadet.ToList();
         }
@@ -283,13 +295,13 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.Clear();
                     cmd.Parameters.AddWithValue("@tno", tno ?? "");
                     cmd.Parameters.AddWithValue("@compid", compid ?? "");
-                    bno1 = cmd.ExecuteScalar().ToString();
+                    bno1 = Convert.ToString(cmd.ExecuteScalar());
 
 
                 }
                 catch
                 {
-
+                    throw;
                 }
                 if (bno1 == tno)
                 {
@@ -334,6 +346,8 @@ namespace WebApplication2.Controllers
                     {
 
                     }
+                    SqlTransaction tr = conn.BeginTransaction();
+                    cmd.Transaction = tr;
                     cmd.CommandText = "Delete from tot_bill where ono in (select ono from item_ledger where  tno=@tno and compid=@compid)";
                     cmd.Parameters.Clear();
                     cmd.Parameters.AddWithValue("@tno", tno ?? "");
@@ -367,9 +381,9 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.AddWithValue("@bhadatype", bhadatype ?? "");
                     cmd.Parameters.AddWithValue("@netamt", netamt ?? "");
                     cmd.Parameters.AddWithValue("@bdt", bdt ?? "");
-                    cmd.Parameters.AddWithValue("@bno", bno);
+                    cmd.Parameters.AddWithValue("@bno", bno ?? "");
                     cmd.Parameters.AddWithValue("@compid", compid ?? "");
-                    cmd.Parameters.AddWithValue("@vno", vno);
+                    cmd.Parameters.AddWithValue("@vno", vno ?? "");
                     cmd.Parameters.AddWithValue("@oexp", oexp ?? "");
                     cmd.Parameters.AddWithValue("@wt", wt ?? "");
                     cmd.ExecuteNonQuery();
@@ -391,6 +405,7 @@ namespace WebApplication2.Controllers
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
                     }
+                    tr.Commit();
 
                     conn.Close();
                     saudadet.Add(new Orderdet() { PNM = "OK" });
@@ -398,7 +413,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                saudadet.Add(new Orderdet() { PNM = ex.ToString() });
+                saudadet.Add(new Orderdet() { PNM = Fault(ex) });
+            }
+            finally
+            {
+                conn.Close();
             }
             return saudadet.ToList();
         }
@@ -423,13 +442,13 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.Clear();
                     cmd.Parameters.AddWithValue("@tno", tno ?? "");
                     cmd.Parameters.AddWithValue("@compid", compid ?? "");
-                    bno1 = cmd.ExecuteScalar().ToString();
+                    bno1 = Convert.ToString(cmd.ExecuteScalar());
 
 
                 }
                 catch
                 {
-
+                    throw;
                 }
                 if (bno1 == tno)
                 {
@@ -474,6 +493,8 @@ namespace WebApplication2.Controllers
                     {
 
                     }
+                    SqlTransaction tr = conn.BeginTransaction();
+                    cmd.Transaction = tr;
                     cmd.CommandText = "Delete from tot_bill where ono in (select ono from item_ledger where  tno=@tno and compid=@compid)";
                     cmd.Parameters.Clear();
                     cmd.Parameters.AddWithValue("@tno", tno ?? "");
@@ -509,9 +530,9 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.AddWithValue("@bhadatype", bhadatype ?? "");
                     cmd.Parameters.AddWithValue("@netamt", netamt ?? "");
                     cmd.Parameters.AddWithValue("@bdt", bdt ?? "");
-                    cmd.Parameters.AddWithValue("@bno", bno);
+                    cmd.Parameters.AddWithValue("@bno", bno ?? "");
                     cmd.Parameters.AddWithValue("@compid", compid ?? "");
-                    cmd.Parameters.AddWithValue("@vno", vno);
+                    cmd.Parameters.AddWithValue("@vno", vno ?? "");
                     cmd.Parameters.AddWithValue("@oexp", oexp ?? "");
                     cmd.Parameters.AddWithValue("@wt", wt ?? "");
                     cmd.ExecuteNonQuery();
@@ -533,7 +554,7 @@ namespace WebApplication2.Controllers
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
                     }
-                    if (remdt != "")
+                    if ((remdt ?? "") != "")
                     {
                         remdt = remdt.Replace("/", "");
                         remdt = remdt.Replace("-", "");
@@ -545,6 +566,7 @@ namespace WebApplication2.Controllers
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
                     }
+                    tr.Commit();
 
                     conn.Close();
                     saudadet.Add(new Orderdet() { PNM = "OK" });
@@ -552,7 +574,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                saudadet.Add(new Orderdet() { PNM = ex.ToString() });
+                saudadet.Add(new Orderdet() { PNM = Fault(ex) });
+            }
+            finally
+            {
+                conn.Close();
             }
             return saudadet.ToList();
         }

@@ -65,6 +65,10 @@ namespace WebApplication2.Controllers
             {
                 songLst.Add(new Del_Details() {tno="" });
             }
+            finally
+            {
+                conn.Close();
+            }
 
             return songLst.ToList();
         }
@@ -124,6 +128,10 @@ namespace WebApplication2.Controllers
             {
                 songLst.Add(new Del_Details() { tno = "" });
             }
+            finally
+            {
+                conn.Close();
+            }
 
             return songLst.ToList();
         }
@@ -137,6 +145,8 @@ namespace WebApplication2.Controllers
             System.Data.DataSet ds = new System.Data.DataSet();
             int i = 0;
             bool st = false;
+            try
+            {
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
             cmd.Connection = conn;
             conn.Open();
@@ -222,6 +232,11 @@ namespace WebApplication2.Controllers
                 
                 }
                 conn.Close();
+            }
+            finally
+            {
+                conn.Close();
+            }
             
             return songLst.ToList();
         }
@@ -235,6 +250,8 @@ namespace WebApplication2.Controllers
             System.Data.DataSet ds = new System.Data.DataSet();
             int i = 0;
             bool st = false;
+            try
+            {
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
             cmd.Connection = conn;
             conn.Open();
@@ -246,10 +263,11 @@ namespace WebApplication2.Controllers
             try
             {
                 cmd.CommandText = "SELECT itno FROM payment_register where itno=@tno and compid=@compid";
-                pyid = cmd.ExecuteScalar().ToString();
+                pyid = Convert.ToString(cmd.ExecuteScalar());
             }
             catch
             {
+                throw;
             }
             if (pyid == tno)
             {
@@ -269,6 +287,11 @@ namespace WebApplication2.Controllers
 
             }
             conn.Close();
+            }
+            finally
+            {
+                conn.Close();
+            }
             return songLst.ToList();
         }
         [HttpGet]
@@ -415,6 +438,10 @@ namespace WebApplication2.Controllers
             catch
             {
             }
+            finally
+            {
+                conn.Close();
+            }
             return songLst.ToList();
         }
         [HttpGet]
@@ -486,6 +513,10 @@ namespace WebApplication2.Controllers
             }
             catch
             {
+            }
+            finally
+            {
+                conn.Close();
             }
             return songLst.ToList();
         }

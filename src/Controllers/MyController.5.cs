@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
@@ -78,11 +79,11 @@ namespace WebApplication2.Controllers
                     TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
                     DateTime localServerTime = System.TimeZoneInfo.ConvertTime(System.DateTime.Now, INDIAN_ZONE);
 
-                    DateTime billtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"));
-                    DateTime nowtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"));
+                    DateTime billtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
+                    DateTime nowtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
                     try
                     {
-                        billtime = Convert.ToDateTime(Convert.ToDateTime(dr["billdt"].ToString()).ToString("MM-dd-yyyy"));
+                        billtime = Convert.ToDateTime(Convert.ToDateTime(dr["billdt"].ToString()).ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
                     }
                     catch { }
                     TimeSpan t = (nowtime) - (billtime);
@@ -102,7 +103,11 @@ namespace WebApplication2.Controllers
 
                 conn.Close();
             }
-            catch (Exception ex) { query.Add(new Orderdet() { oid = ex.ToString() }); }
+            catch (Exception ex) { query.Add(new Orderdet() { oid = Fault(ex) }); }
+            finally
+            {
+                conn.Close();
+            }
             return query.ToList();
         }
         
@@ -157,11 +162,11 @@ namespace WebApplication2.Controllers
                     DateTime localServerTime = System.TimeZoneInfo.ConvertTime(System.DateTime.Now, INDIAN_ZONE);
                     string tt = localServerTime.ToString("MM-dd-yyyy");
 
-                    DateTime billtime = Convert.ToDateTime(tt);
-                    DateTime nowtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"));
+                    DateTime billtime = Convert.ToDateTime(tt, CultureInfo.InvariantCulture);
+                    DateTime nowtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
                     try
                     {
-                        billtime = Convert.ToDateTime(Convert.ToDateTime(dr["billdt"].ToString()).ToString("MM-dd-yyyy"));
+                        billtime = Convert.ToDateTime(Convert.ToDateTime(dr["billdt"].ToString()).ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
                     }
                     catch { }
                     TimeSpan t = (nowtime) - (billtime);
@@ -196,7 +201,11 @@ namespace WebApplication2.Controllers
 
                 conn.Close();
             }
-            catch (Exception ex) { query.Add(new Orderdet() { oid = ex.ToString() }); }
+            catch (Exception ex) { query.Add(new Orderdet() { oid = Fault(ex) }); }
+            finally
+            {
+                conn.Close();
+            }
             return query.ToList();
         }
 
@@ -251,11 +260,11 @@ namespace WebApplication2.Controllers
 
                     string tt = localServerTime.ToString("MM-dd-yyyy");
 
-                    DateTime billtime = Convert.ToDateTime(tt);
-                    DateTime nowtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"));
+                    DateTime billtime = Convert.ToDateTime(tt, CultureInfo.InvariantCulture);
+                    DateTime nowtime = Convert.ToDateTime(localServerTime.ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
                     try
                     {
-                        billtime = Convert.ToDateTime(Convert.ToDateTime(dr["billdt"].ToString()).ToString("MM-dd-yyyy"));
+                        billtime = Convert.ToDateTime(Convert.ToDateTime(dr["billdt"].ToString()).ToString("MM-dd-yyyy"), CultureInfo.InvariantCulture);
                     }
                     catch { }
                     TimeSpan t = (nowtime) - (billtime);
@@ -290,7 +299,11 @@ namespace WebApplication2.Controllers
 
                 conn.Close();
             }
-            catch (Exception ex) { query.Add(new Orderdet() { oid = ex.ToString() }); }
+            catch (Exception ex) { query.Add(new Orderdet() { oid = Fault(ex) }); }
+            finally
+            {
+                conn.Close();
+            }
             return query.ToList();
         }
 
@@ -329,7 +342,11 @@ namespace WebApplication2.Controllers
 
                 conn.Close();
             }
-            catch (Exception ex) { query.Add(new Del_Details() { tno = ex.ToString() }); }
+            catch (Exception ex) { query.Add(new Del_Details() { tno = Fault(ex) }); }
+            finally
+            {
+                conn.Close();
+            }
             return query.ToList();
         }
 
@@ -370,7 +387,11 @@ namespace WebApplication2.Controllers
 
                 conn.Close();
             }
-            catch (Exception ex) { query.Add(new Del_Details() { tno = ex.ToString() }); }
+            catch (Exception ex) { query.Add(new Del_Details() { tno = Fault(ex) }); }
+            finally
+            {
+                conn.Close();
+            }
             return query.ToList();
         }
 

@@ -73,8 +73,12 @@ namespace WebApplication2.Controllers
                 ob.Add(new Del_Details
                 {
 
-                    tno = exx.ToString()
+                    tno = Fault(exx)
                 });
+            }
+            finally
+            {
+                con.Close();
             }
 
             return ob.ToList();
@@ -92,6 +96,8 @@ namespace WebApplication2.Controllers
             DataSet ds = new DataSet();
             int i = 0;
             bool chk = false;
+            try
+            {
             con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
             cmd.Connection = con;
             con.Open();
@@ -119,6 +125,11 @@ namespace WebApplication2.Controllers
 
 
             con.Close();
+            }
+            finally
+            {
+                con.Close();
+            }
             return ob.ToList();
         }
 
@@ -226,8 +237,12 @@ namespace WebApplication2.Controllers
                 ob.Add(new Del_Details
                 {
 
-                    tno = exx.ToString()
+                    tno = Fault(exx)
                 });
+            }
+            finally
+            {
+                con.Close();
             }
 
             return ob.ToList();
@@ -268,12 +283,12 @@ namespace WebApplication2.Controllers
                     try
                     {
                         cmd.CommandText = "select max(Convert(int,tno)) from payment_register";
-                        tno = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
+                        tno = NextNumber(cmd);
                     }
                     catch
                     {
 
-                        tno = 1;
+                        throw;
 
                     }
                 ono = "";
@@ -288,6 +303,8 @@ namespace WebApplication2.Controllers
                 {
 
                 }
+                SqlTransaction tr = con.BeginTransaction();
+                cmd.Transaction = tr;
                 cmd.CommandText = "insert into payment_register values(Convert(varchar,@tdate,1),@tno,@pano,@opano,@ono,@bno,@bamt,@bdt,@pmode,@cno,@bank,@vatav,@fr,@odisc,@amt,@itno,@compid,'',@a)";
                 cmd.Parameters.AddWithValue("@tdate", tdate);
                 cmd.Parameters.AddWithValue("@tno", tno.ToString());
@@ -304,16 +321,16 @@ namespace WebApplication2.Controllers
                 cmd.Parameters.AddWithValue("@fr", fr ?? "");
                 cmd.Parameters.AddWithValue("@odisc", odisc ?? "");
                 cmd.Parameters.AddWithValue("@amt", amt ?? "");
-                cmd.Parameters.AddWithValue("@a", remark);
+                cmd.Parameters.AddWithValue("@a", remark ?? "");
                 cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
                 double balamt1 = 0.0, amt1 = 0, vatav1 = 0, odisc1 = 0, fr1 = 0;
                 try
                 {
-                    balamt1 = Convert.ToDouble(balamt);
+                    balamt1 = double.Parse(balamt);
                 }
                 catch
-                { }
+                { throw; }
                 try
                 {
                     amt1 = Convert.ToDouble(amt);
@@ -349,6 +366,7 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.AddWithValue("@ono", ono);
                     cmd.ExecuteNonQuery();
                 }
+                tr.Commit();
                 ob.Add(new Orderdet
                 {
 
@@ -362,8 +380,12 @@ namespace WebApplication2.Controllers
                 ob.Add(new Orderdet
                 {
 
-                    oid = exx.ToString()
+                    oid = Fault(exx)
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return ob.ToList();
         }
@@ -430,6 +452,8 @@ namespace WebApplication2.Controllers
                
                 string itno1 = itno;
                 cmd.Parameters.AddWithValue("@itno", itno ?? "");
+                SqlTransaction tr = con.BeginTransaction();
+                cmd.Transaction = tr;
                     cmd.CommandText = "Delete FROM payment_register where tno=@tno and compid=@compid";
                     cmd.ExecuteScalar();
                 ono = "";
@@ -459,16 +483,16 @@ namespace WebApplication2.Controllers
                 cmd.Parameters.AddWithValue("@fr", fr ?? "");
                 cmd.Parameters.AddWithValue("@odisc", odisc ?? "");
                 cmd.Parameters.AddWithValue("@amt", amt ?? "");
-                cmd.Parameters.AddWithValue("@a", remark);
+                cmd.Parameters.AddWithValue("@a", remark ?? "");
                 cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
                 double balamt1 = 0.0, amt1 = 0,vatav1=0,fr1=0,odisc1=0;
                 try
                 {
-                    balamt1 = Convert.ToDouble(balamt);
+                    balamt1 = double.Parse(balamt);
                 }
                 catch
-                { }
+                { throw; }
                 try
                 {
                     amt1 = Convert.ToDouble(amt);
@@ -504,6 +528,7 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.AddWithValue("@ono", ono);
                     cmd.ExecuteNonQuery();
                 }
+                tr.Commit();
 
                 ob.Add(new Orderdet
                 {
@@ -518,8 +543,12 @@ namespace WebApplication2.Controllers
                 ob.Add(new Orderdet
                 {
 
-                    oid = exx.ToString()
+                    oid = Fault(exx)
                 });
+            }
+            finally
+            {
+                con.Close();
             }
             return ob.ToList();
         }

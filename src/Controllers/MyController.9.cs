@@ -55,7 +55,7 @@ namespace WebApplication2.Controllers
 
                 mail2 = indianTime.ToString("dd-MMM-yy");
                 // The first order supplies the header name for the whole summary. An empty or null
-                // list throws here, and the outer catch returns the exception text.
+                // list throws here, and the outer catch returns the Fault text.
                 mail2 = mail2 + "`" + ord[0].SPANM;
 
 
@@ -65,14 +65,14 @@ namespace WebApplication2.Controllers
                 string pdtid = "1";
                 try
                 {
-                    // Uses the highest existing id plus one. On an empty table the scalar is
-                    // DBNull, the conversion throws, and the catch falls back to "1".
+                    // Uses the highest existing id plus one (1 on an empty table), never one
+                    // already handed out; a failing query goes to the outer catch.
                     com.CommandText = "select max(Convert(int,pid)) from pdf_master";
-                    pdtid = (Convert.ToInt32(com.ExecuteScalar()) + 1).ToString();
+                    pdtid = NextNumber(com).ToString();
                 }
                 catch
                 {
-                    pdtid = "1";
+                    throw;
                 }
                 // The id row is recorded before the PDF is written, so a later failure still
                 // leaves this id used.
@@ -291,15 +291,17 @@ namespace WebApplication2.Controllers
                             // halves of a deal. Orders in one batch get consecutive numbers
                             // because each insert raises the maximum.
                             com.CommandText = "select max(Convert(int,tno)) from sale_register";
-                            tno = Convert.ToInt32(com.ExecuteScalar()) + 1;
+                            tno = NextNumber(com);
                         }
                         catch (Exception ex)
                         {
-                            // DBNull on an empty register fails the conversion, so the first deal
-                            // is numbered 1.
-                            tno = 1;
+                            // NextNumber numbers the first deal of an empty register 1; a failing
+                            // query goes to the outer catch.
+                            throw;
                         }
 
+                        SqlTransaction tr = connection3.BeginTransaction();
+                        com.Transaction = tr;
                         // Values are positional, so their order must match the sale_register
                         // column order exactly. The literals '0', '', '' and 'Pending' fill fixed
                         // columns.
@@ -342,6 +344,7 @@ namespace WebApplication2.Controllers
                         com.Parameters.AddWithValue("@brand", (object)ord[i].brand ?? "");
                         com.Parameters.AddWithValue("@terms", (object)ord[i].terms ?? "");
                         com.ExecuteNonQuery();
+                        tr.Commit();
                         //---------------------
                         //END sale insert-new
 
@@ -466,9 +469,13 @@ namespace WebApplication2.Controllers
             catch (Exception ex)
             {
                 // Any failure, including a missing list, an invalid company id or an SQL error, is
-                // returned as the full exception text instead of an error status. Rows already
-                // inserted stay in place.
-                return ex.ToString();
+                // returned as the Fault text instead of an error status. Deals already inserted
+                // stay in place.
+                return Fault(ex);
+            }
+            finally
+            {
+                connection3.Close();
             }
 
         }
@@ -487,7 +494,7 @@ namespace WebApplication2.Controllers
                 !full.StartsWith(root + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 // This is caught by the outer handler in orderinsert, so the caller receives the
-                // exception text instead of the summary.
+                // Fault text instead of the summary.
                 throw new ArgumentException("Invalid company id.");
             }
             return full;
