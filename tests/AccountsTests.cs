@@ -45,6 +45,28 @@ public class AccountsTests
         Assert.Equal((top + 1).ToString(), Create(Tag()));
     }
 
+    [Fact] // a field left out: accedit still keeps the account, amtrec answers a plain error and writes no entry
+    public void A_field_left_out_keeps_the_account_and_writes_no_entry()
+    {
+        var t = Tag();
+        var id = Create(t + " Traders");
+        Assert.Empty(Api.Get("accedit", ("nm", t + " Mills"), ("fulladd", "2 Lane"), ("email", ""), ("mobno", "7"), ("cnm", "Co2"),
+            ("bnm", "HDFC"), ("acno", "222"), ("gstno", "G2"), ("panno", "P2"), ("state", "TN"), ("pa_no", id)));
+        Assert.Equal(t + " Mills|", Mine(id)["name"] + "|" + Mine(id)["email"]);
+        Assert.Equal("Error: the request failed", (string)Assert.Single(Api.Get("amtrec", ("pa_no", id), ("det", ""), ("amt", "5"), ("narration", "x")))["id"]);
+        Assert.Equal(0L, Convert.ToInt64(Db.Scalar(Db_, "select count(*) from ledger where PA_NO=@p0", id)));
+    }
+
+    [Fact]
+    public void Myaccdet_answers_only_the_account_with_that_number()
+    {
+        var n = Max() + 1;
+        Seed(n, Tag());
+        Seed(n * 10 + 1, Tag());
+        Assert.Equal(n.ToString(), (string)Assert.Single(Api.Get("myaccdet", ("pano", n.ToString())))["id"]);
+        Assert.Empty(Api.Get("myaccdet", ("pano", "")));
+    }
+
     [Fact] // J35
     public void Amounts_received_and_paid_show_in_history_by_date()
     {

@@ -52,7 +52,7 @@ namespace WebApplication2.Controllers
 
             catch (Exception ex)
             {
-                li.Add(new Myclass { name = ex.ToString(), id = "" });
+                li.Add(new Myclass { name = Fault(ex), id = "" });
 
 
             }
@@ -100,7 +100,7 @@ namespace WebApplication2.Controllers
 
             catch (Exception ex)
             {
-                li.Add(new Myclass { name = ex.ToString(), id = "" });
+                li.Add(new Myclass { name = Fault(ex), id = "" });
 
 
             }
@@ -147,7 +147,7 @@ namespace WebApplication2.Controllers
 
             catch (Exception ex)
             {
-                li.Add(new Myclass { name = ex.ToString(), id = "" });
+                li.Add(new Myclass { name = Fault(ex), id = "" });
 
 
             }
@@ -163,11 +163,12 @@ namespace WebApplication2.Controllers
             SqlConnection myConnection = new SqlConnection();
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
             myCommand.CommandText = "update vendor_master set vname=@a, address=@b where vid=@c";
-            myCommand.Parameters.AddWithValue("@a", nm);
+            myCommand.Parameters.AddWithValue("@a", nm ?? "");
             
-            myCommand.Parameters.AddWithValue("@b", fulladd);
+            myCommand.Parameters.AddWithValue("@b", fulladd ?? "");
             myCommand.Parameters.AddWithValue("@c", uid ?? "");
 
             myCommand.ExecuteScalar();
@@ -175,6 +176,7 @@ namespace WebApplication2.Controllers
             li.Add(new Myclass { id = "1" });
 
             myConnection.Close();
+            } finally { myConnection.Close(); }
 
 
             return li.ToList<Myclass>();
@@ -189,6 +191,7 @@ namespace WebApplication2.Controllers
 
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
 
             myCommand.CommandText = "Delete from token_master where uid=@uid";
@@ -197,12 +200,13 @@ namespace WebApplication2.Controllers
             myCommand.Parameters.Clear();
             //inserting new token
             myCommand.CommandText = "insert into token_master values(@token,@uid)";
-            myCommand.Parameters.AddWithValue("@token", token);
+            myCommand.Parameters.AddWithValue("@token", token ?? "");
             myCommand.Parameters.AddWithValue("@uid", uid ?? "");
             myCommand.ExecuteNonQuery();
             myCommand.Parameters.Clear();
             myConnection.Close();
             li.Add(new Prddet { name = "", id = "" });
+            } finally { myConnection.Close(); }
             return li.ToList<Prddet>();
         }
 
@@ -215,15 +219,17 @@ namespace WebApplication2.Controllers
 
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["orderdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
 
             //inserting new token
             myCommand.CommandText = "insert into token_master values(@token,'')";
-            myCommand.Parameters.AddWithValue("@token", token);
+            myCommand.Parameters.AddWithValue("@token", token ?? "");
             myCommand.ExecuteNonQuery();
             myCommand.Parameters.Clear();
             myConnection.Close();
             li.Add(new Prddet { name = "", id = "" });
+            } finally { myConnection.Close(); }
             return li.ToList<Prddet>();
         }
 
@@ -238,28 +244,29 @@ namespace WebApplication2.Controllers
           myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
 
             try
             {
 
                 myCommand.CommandText = "Select max(Convert(int,pa_no)) from party_master";
-                ineno = (Convert.ToInt32(myCommand.ExecuteScalar().ToString())+1).ToString();
+                ineno = NextNumber(myCommand).ToString();
             }
-            catch { }
+            catch { throw; }
 
            
 
 
             myCommand.CommandText = "insert into party_master (PA_NO,PA_NAME, CPA_ADDRESS, contactno, email, vatno,FSSAI, gstno, actype, offpa_no, compid) values('" + ineno + "',@a,@b,@c,@d,@E,@f,@g,@h,'',@i)";
-            myCommand.Parameters.AddWithValue("@a", accnm);
-            myCommand.Parameters.AddWithValue("@b", accadd);
-            myCommand.Parameters.AddWithValue("@c", mobno);
-            myCommand.Parameters.AddWithValue("@d", email);
-            myCommand.Parameters.AddWithValue("@E", panno);
-            myCommand.Parameters.AddWithValue("@f", fssai);
-           myCommand.Parameters.AddWithValue("@g", gstno);
-            myCommand.Parameters.AddWithValue("@h", actp);
+            myCommand.Parameters.AddWithValue("@a", accnm ?? "");
+            myCommand.Parameters.AddWithValue("@b", accadd ?? "");
+            myCommand.Parameters.AddWithValue("@c", mobno ?? "");
+            myCommand.Parameters.AddWithValue("@d", email ?? "");
+            myCommand.Parameters.AddWithValue("@E", panno ?? "");
+            myCommand.Parameters.AddWithValue("@f", fssai ?? "");
+           myCommand.Parameters.AddWithValue("@g", gstno ?? "");
+            myCommand.Parameters.AddWithValue("@h", actp ?? "");
             myCommand.Parameters.AddWithValue("@i", compid ?? "");
             myCommand.ExecuteNonQuery();
             myCommand.Parameters.Clear();
@@ -270,6 +277,7 @@ namespace WebApplication2.Controllers
          
             myConnection.Close();
             li.Add(new Accdetails { name = "Ok"});
+            } finally { myConnection.Close(); }
             return li.ToList<Accdetails>();
         }
 
@@ -311,7 +319,7 @@ namespace WebApplication2.Controllers
 
             catch (Exception ex)
             {
-                li.Add(new Myclass { name = ex.ToString(), id = "" });
+                li.Add(new Myclass { name = Fault(ex), id = "" });
 
 
             }
@@ -335,7 +343,7 @@ namespace WebApplication2.Controllers
                 myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
                 myCommand.Connection = myConnection;
 
-                sqry = "SELECT * from account_master  where PA_NO like '%' + @pano + '%'";
+                sqry = "SELECT * from account_master  where PA_NO=@pano";
                 myCommand.CommandText = sqry;
                 myCommand.Parameters.AddWithValue("@pano", pano ?? "");
                 dt = new SqlDataAdapter(myCommand);
@@ -365,7 +373,7 @@ namespace WebApplication2.Controllers
 
             catch (Exception ex)
             {
-                li.Add(new Accdetails { name = ex.ToString(), id = "" });
+                li.Add(new Accdetails { name = Fault(ex), id = "" });
 
 
             }
@@ -381,35 +389,37 @@ namespace WebApplication2.Controllers
             SqlConnection myConnection = new SqlConnection();
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
             int nn = 1;
             try
             {
                 myCommand.CommandText = "Select max(convert(int,PA_NO)) from account_master ";
-                nn =Convert.ToInt32(myCommand.ExecuteScalar())+1;
+                nn =NextNumber(myCommand);
 
 
             }
-            catch { }
+            catch { throw; }
 
 
             myCommand.CommandText = "insert into account_master(PA_NO, PA_NAME, PA_ADDRESS, email, phno, compnynm, banknm, accno, gstno, panno, state) values(@a,@b,@c,@d,@E,@f,@g,@h,@i,@j,@k)";
             myCommand.Parameters.AddWithValue("@a", nn);
-            myCommand.Parameters.AddWithValue("@b", nm);
-            myCommand.Parameters.AddWithValue("@c", fulladd);
-            myCommand.Parameters.AddWithValue("@d", email);
-            myCommand.Parameters.AddWithValue("@E", mobno);
-            myCommand.Parameters.AddWithValue("@f", cnm);
-            myCommand.Parameters.AddWithValue("@g", bnm);
-            myCommand.Parameters.AddWithValue("@h", acno);
-            myCommand.Parameters.AddWithValue("@I", gstno);
-            myCommand.Parameters.AddWithValue("@j", panno);
-            myCommand.Parameters.AddWithValue("@k", state);
+            myCommand.Parameters.AddWithValue("@b", nm ?? "");
+            myCommand.Parameters.AddWithValue("@c", fulladd ?? "");
+            myCommand.Parameters.AddWithValue("@d", email ?? "");
+            myCommand.Parameters.AddWithValue("@E", mobno ?? "");
+            myCommand.Parameters.AddWithValue("@f", cnm ?? "");
+            myCommand.Parameters.AddWithValue("@g", bnm ?? "");
+            myCommand.Parameters.AddWithValue("@h", acno ?? "");
+            myCommand.Parameters.AddWithValue("@I", gstno ?? "");
+            myCommand.Parameters.AddWithValue("@j", panno ?? "");
+            myCommand.Parameters.AddWithValue("@k", state ?? "");
 
             myCommand.ExecuteNonQuery();
             myCommand.Parameters.Clear();
            
             myConnection.Close();
+            } finally { myConnection.Close(); }
 
 
             return li.ToList<Myclass>();
@@ -422,7 +432,10 @@ namespace WebApplication2.Controllers
             SqlConnection myConnection = new SqlConnection();
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
+            SqlTransaction tr = myConnection.BeginTransaction();
+            myCommand.Transaction = tr;
 
             try
             {
@@ -437,21 +450,23 @@ namespace WebApplication2.Controllers
 
             myCommand.CommandText = "insert into account_master(PA_NO, PA_NAME, PA_ADDRESS, email, phno, compnynm, banknm, accno, gstno, panno, state) values(@a,@b,@c,@d,@E,@f,@g,@h,@i,@j,@k)";
             myCommand.Parameters.AddWithValue("@a",pa_no);
-            myCommand.Parameters.AddWithValue("@b", nm);
-            myCommand.Parameters.AddWithValue("@c", fulladd);
-            myCommand.Parameters.AddWithValue("@d", email);
-            myCommand.Parameters.AddWithValue("@E", mobno);
-            myCommand.Parameters.AddWithValue("@f", cnm);
-            myCommand.Parameters.AddWithValue("@g", bnm);
-            myCommand.Parameters.AddWithValue("@h", acno);
-            myCommand.Parameters.AddWithValue("@I", gstno);
-            myCommand.Parameters.AddWithValue("@j", panno);
-            myCommand.Parameters.AddWithValue("@k", state);
+            myCommand.Parameters.AddWithValue("@b", nm ?? "");
+            myCommand.Parameters.AddWithValue("@c", fulladd ?? "");
+            myCommand.Parameters.AddWithValue("@d", email ?? "");
+            myCommand.Parameters.AddWithValue("@E", mobno ?? "");
+            myCommand.Parameters.AddWithValue("@f", cnm ?? "");
+            myCommand.Parameters.AddWithValue("@g", bnm ?? "");
+            myCommand.Parameters.AddWithValue("@h", acno ?? "");
+            myCommand.Parameters.AddWithValue("@I", gstno ?? "");
+            myCommand.Parameters.AddWithValue("@j", panno ?? "");
+            myCommand.Parameters.AddWithValue("@k", state ?? "");
 
             myCommand.ExecuteNonQuery();
             myCommand.Parameters.Clear();
+            tr.Commit();
 
             myConnection.Close();
+            } finally { myConnection.Close(); }
 
 
             return li.ToList<Myclass>();
@@ -491,14 +506,15 @@ namespace WebApplication2.Controllers
             SqlConnection myConnection = new SqlConnection();
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
             int nn = 1;
             try
             {
                 myCommand.CommandText = "SELECT max(convert(int,T_NO)) FROM ledger";
-                nn = Convert.ToInt32(myCommand.ExecuteScalar())+1;
+                nn = NextNumber(myCommand);
             }
-            catch { }
+            catch { throw; }
             try
             {
                 det = det.Replace("/", "");
@@ -509,7 +525,7 @@ namespace WebApplication2.Controllers
                 myCommand.CommandText = "insert into ledger(T_NO,PA_NO,tdate,cr_amt,account_name,narration) values('" + nn.ToString() + "',@p,convert(varchar," + det + ",1),@m,'',@a)";
                 myCommand.Parameters.AddWithValue("@p", pa_no ?? "");
                 myCommand.Parameters.AddWithValue("@m", amt ?? "");
-                myCommand.Parameters.AddWithValue("@a", narration);
+                myCommand.Parameters.AddWithValue("@a", narration ?? "");
 
 
                 myCommand.ExecuteNonQuery();
@@ -519,9 +535,10 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                li.Add(new Myclass { id = ex.ToString() });
+                li.Add(new Myclass { id = Fault(ex) });
 
             }
+            } finally { myConnection.Close(); }
 
             return li.ToList<Myclass>();
         }
@@ -534,14 +551,15 @@ namespace WebApplication2.Controllers
             SqlConnection myConnection = new SqlConnection();
             myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["accountsdb"].ConnectionString;
             myCommand.Connection = myConnection;
+            try {
             myConnection.Open();
             int nn = 1;
             try
             {
                 myCommand.CommandText = "SELECT max(convert(int,T_NO)) FROM ledger";
-                nn = Convert.ToInt32(myCommand.ExecuteScalar())+1;
+                nn = NextNumber(myCommand);
             }
-            catch { }
+            catch { throw; }
             try
             {
                 det = det.Replace("/", "");
@@ -552,7 +570,7 @@ namespace WebApplication2.Controllers
                 myCommand.CommandText = "insert into ledger(T_NO,PA_NO,tdate,dr_amt,account_name,narration) values('" + nn.ToString() + "',@p,convert(varchar," + det + ",1),@m,'',@a)";
                 myCommand.Parameters.AddWithValue("@p", pa_no ?? "");
                 myCommand.Parameters.AddWithValue("@m", amt ?? "");
-                myCommand.Parameters.AddWithValue("@a", narration);
+                myCommand.Parameters.AddWithValue("@a", narration ?? "");
 
 
                 myCommand.ExecuteNonQuery();
@@ -562,9 +580,10 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                li.Add(new Myclass { id = ex.ToString() });
+                li.Add(new Myclass { id = Fault(ex) });
 
             }
+            } finally { myConnection.Close(); }
 
             return li.ToList<Myclass>();
         }

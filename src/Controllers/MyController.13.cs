@@ -36,8 +36,10 @@ namespace WebApplication2.Controllers
                 det = det.Replace(".", "");
 
                 DataSet ds = new DataSet();
-                SqlDataAdapter da = new SqlDataAdapter("SELECT * FROM ledger where PA_NO=@pano ORDER BY  tdate, CONVERT(INT,t_NO)", con);
+                SqlDataAdapter da = new SqlDataAdapter("SELECT * FROM ledger where PA_NO=@pano and tdate>=convert(varchar,@frdt,1) and tdate<=convert(varchar,@todt,1) ORDER BY  tdate, CONVERT(INT,t_NO)", con);
                 da.SelectCommand.Parameters.AddWithValue("@pano", pa_no ?? "");
+                da.SelectCommand.Parameters.AddWithValue("@frdt", Convert.ToInt64(det));
+                da.SelectCommand.Parameters.AddWithValue("@todt", Convert.ToInt64(det1));
 
                 da.Fill(ds, "tab");
                 foreach (DataRow dt in ds.Tables["tab"].Rows)
@@ -76,7 +78,11 @@ namespace WebApplication2.Controllers
             }
             catch (Exception e)
             {
-                emp.Add(new Myclass { id = e.ToString() });
+                emp.Add(new Myclass { id = Fault(e) });
+            }
+            finally
+            {
+                con.Close();
             }
             return emp.ToList();
         }
@@ -127,8 +133,12 @@ namespace WebApplication2.Controllers
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = e.ToString() });
+                emp.Add(new Orderdet { oid = Fault(e) });
 
+            }
+            finally
+            {
+                con.Close();
             }
             return emp.ToList();
         }
@@ -196,8 +206,12 @@ namespace WebApplication2.Controllers
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = e.ToString() });
+                emp.Add(new Orderdet { oid = Fault(e) });
 
+            }
+            finally
+            {
+                con.Close();
             }
             return emp.ToList();
         }
@@ -248,8 +262,12 @@ namespace WebApplication2.Controllers
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = e.ToString() });
+                emp.Add(new Orderdet { oid = Fault(e) });
 
+            }
+            finally
+            {
+                con.Close();
             }
             return emp.ToList();
         }
@@ -279,10 +297,11 @@ namespace WebApplication2.Controllers
                 try
                 {
                     cmd.CommandText = "SELECT tno FROM item_ledger where ono=@oid and cr_qty is not null";
-                    r1 = cmd.ExecuteScalar().ToString();
+                    r1 = Convert.ToString(cmd.ExecuteScalar());
                 }
                 catch
                 {
+                    throw;
                 }
                 if(r1=="")
                 {
@@ -290,10 +309,11 @@ namespace WebApplication2.Controllers
                     try
                     {
                         cmd.CommandText = "Select offtno FROM sale_Register where tno=@oid and compid=@compid";
-                        r2 = cmd.ExecuteScalar().ToString();
+                        r2 = Convert.ToString(cmd.ExecuteScalar());
                     }
                     catch
                     {
+                        throw;
                     }
                     cmd.CommandText = "Delete from sale_Register where tno=@oid and compid=@compid";
                     cmd.ExecuteScalar();
@@ -325,8 +345,12 @@ namespace WebApplication2.Controllers
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = e.ToString() });
+                emp.Add(new Orderdet { oid = Fault(e) });
 
+            }
+            finally
+            {
+                con.Close();
             }
             return emp.ToList();
         }
@@ -367,8 +391,12 @@ namespace WebApplication2.Controllers
             }
             catch (Exception e)
             {
-                emp.Add(new Myclass { name=e.ToString(), id="" ,impcat=""});
+                emp.Add(new Myclass { name=Fault(e), id="" ,impcat=""});
 
+            }
+            finally
+            {
+                con.Close();
             }
             return emp.ToList();
         }
