@@ -65,7 +65,7 @@ public class BrokersTests
     static string Deliver(Co c, string ono, string qty, string netamt = "50000", string remwt = "1", string bdt = null)
     {
         Assert.Equal("OK", (string)Del("DELSAVE", c, ono, qty, netamt, remwt, bdt ?? T));
-        return Db.Scalar(B, "select max(convert(int,TNO)) from item_ledger where ono=@p0 and compid=@p1", ono, c.Id).ToString();
+        return LastDelivery(c, ono);
     }
 
     static JToken Pay(Co c, string itno, string amt, string balamt, string vatav = "0", string remark = "part") =>
@@ -172,7 +172,7 @@ public class BrokersTests
         var t = onos[0][2..];
         Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).ForAll(i => Assert.Equal("OK", (string)Del("DELSAVE", c, t, "5", "5000", "1", T)));
         Assert.Equal(8L, Convert.ToInt64(Db.Scalar(B, "select count(distinct tno) from item_ledger where ono=@p0 and compid=@p1", t, c.Id)));
-        var d = Db.Scalar(B, "select max(convert(int,TNO)) from item_ledger where ono=@p0 and compid=@p1", t, c.Id).ToString();
+        var d = LastDelivery(c, t);
         Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).ForAll(i => Assert.Equal("OK", (string)Pay(c, d, "100", "50000")));
         Assert.Equal(8L, Convert.ToInt64(Db.Scalar(B, "select count(distinct tno) from payment_register where itno=@p0 and compid=@p1", d, c.Id)));
     }
