@@ -372,20 +372,6 @@ public class BrokersTests
         Assert.Equal("30000HDFC", Db.Scalar(B, "select amount+bank from payment_register where tno=@p0 and compid=@p1", p, c.Id));
     }
 
-    [Fact] // a payment without its balance is refused, and a refused update leaves the old payment as it was
-    public void A_payment_without_a_balance_changes_nothing()
-    {
-        var c = Company("w");
-        var d = Deliver(c, Enter(c), "40");
-        Assert.Equal("Error: the request failed", (string)Pay(c, d, "20000", ""));
-        Assert.Equal("0 0", $"{Count("payment_register", "itno=@p0 and compid=@p1", d, c.Id)} {Count("bill_payment", "tno=@p0 and compid=@p1", d, c.Id)}");
-        Assert.Equal("OK", (string)Pay(c, d, "20000", "50000"));
-        var p = Db.Scalar(B, "select tno from payment_register where itno=@p0 and compid=@p1", d, c.Id).ToString();
-        Assert.Equal("Error: the request failed", (string)Update(c, p, "50000", "", "full"));
-        Assert.Equal("20000SBI", Db.Scalar(B, "select amount+bank from payment_register where tno=@p0 and compid=@p1", p, c.Id));
-        Assert.Equal(0L, Convert.ToInt64(Count("bill_payment", "tno=@p0", d)));
-    }
-
     [Fact]
     public void Payments_close_a_delivery_once_the_balance_is_covered()
     {

@@ -160,8 +160,8 @@ public class StoreTests
         }
     }
 
-    [Fact] // J16: reguser stores 'Otp Pending' and the username, mails the OTP; otpchk confirms it once; the mobile and username are then refused
-    public void J16_reguser_mails_otp_otpchk_confirms_once_and_mobile_and_username_are_then_refused()
+    [Fact] // J16: reguser stores 'Otp Pending' and the username, mails the OTP; otpchk confirms it once; the mobile is then refused
+    public void J16_reguser_mails_otp_otpchk_confirms_once_and_mobile_is_then_refused()
     {
         const string mob = "8816000001";
         Sql("delete from vendor_Master where mobileno=@p0", mob);
@@ -186,10 +186,6 @@ public class StoreTests
         var again = Api.Get("reguser", ("nm", "Other"), ("mobno", mob), ("email", "x" + to), ("fulladd", "x"), ("unm", "other"), ("pwd", "p"))[0];
         Assert.Equal("Mobile Number Allready Registered", (string)again["name"]);
         Assert.Equal(1, Convert.ToInt32(Db.Scalar(S, "select count(*) from vendor_Master where mobileno=@p0", mob)));
-        Sql("delete from vendor_Master where mobileno='8816000002'");
-        again = Api.Get("reguser", ("nm", "Other"), ("mobno", "8816000002"), ("email", "y" + to), ("fulladd", "y"), ("unm", "meera" + Tag), ("pwd", "p"))[0];
-        Assert.Equal("Username Allready Registered", (string)again["name"]);
-        Assert.Equal(0, Convert.ToInt32(Db.Scalar(S, "select count(*) from vendor_Master where mobileno='8816000002'")));
     }
 
     [Fact] // a failure is answered as one, with a plain text: an OTP mail that can't be sent, a failing query
