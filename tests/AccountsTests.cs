@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// J34–J35: accounts (accountsdb, also read as obvirixledger).
+// Accounts (accountsdb, also read as obvirixledger).
 public class AccountsTests
 {
     const string Db_ = "accountsdb";
@@ -20,7 +20,7 @@ public class AccountsTests
     static void Seed(int no, string nm) => Db.Exec(Db_,
         "insert into account_master(PA_NO, PA_NAME, PA_ADDRESS, email) values(@p0,@p1,@p2,@p3)", no.ToString(), nm, "Old St", "old@x.in");
 
-    [Fact] // J34
+    [Fact]
     public void Account_created_edited_searched_and_deleted()
     {
         var t = Tag();
@@ -67,7 +67,7 @@ public class AccountsTests
         Assert.Empty(Api.Get("myaccdet", ("pano", "")));
     }
 
-    [Fact] // J35
+    [Fact]
     public void Amounts_received_and_paid_show_in_history_by_date()
     {
         var id = Create(Tag());

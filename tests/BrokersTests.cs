@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// J21–J33: the brokers' deals, deliveries and payments (Brokers database), as one chain per test.
+// The brokers' deals, deliveries and payments (Brokers database), as one chain per test.
 public class BrokersTests
 {
     const string B = "Brokers";
@@ -83,7 +83,7 @@ public class BrokersTests
     static object Count(string table, string where, params object[] v) => Db.Scalar(B, $"select count(*) from {table} where {where}", v);
 
     [Fact]
-    public void J21_parties_saved_searched_and_areas()
+    public void Parties_saved_searched_and_areas()
     {
         var c = Company("a");
         Db.Exec(B, "update party_master set GST_APPLICABLE=@p1 where PA_NO=@p0", c.Buyer, "North");
@@ -100,7 +100,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J22_items_and_item_info()
+    public void Items_and_item_info()
     {
         var c = Company("b");
         var i = Api.Get("itemsearch", ("compid", c.Id)).Single();
@@ -110,7 +110,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J23_orderinsert_rows_summary_and_pdf()
+    public void Orderinsert_rows_summary_and_pdf()
     {
         var c = Company("c");
         var f = ((string)Api.Post("orderinsert", Deal(c, "120", "2610"))).Split('`');
@@ -122,7 +122,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J23_orderinsert1_rows_summary_and_pdf()
+    public void Orderinsert1_rows_summary_and_pdf()
     {
         var c = Company("d");
         var f = ((string)Api.Post("orderinsert1", Deal(c, "137", "2640"))).Split('`');
@@ -135,7 +135,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J23_orderinsert2_answers_pdf_path_when_shtype_is_pdf()
+    public void Orderinsert2_answers_pdf_path_when_shtype_is_pdf()
     {
         var c = Company("e", "pdf");
         var r = Api.Post("orderinsert2", Deal(c, "88", "2590")).Single();
@@ -149,7 +149,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J23_orderinsert2_answers_whatsapp_details_otherwise()
+    public void Orderinsert2_answers_whatsapp_details_otherwise()
     {
         var c = Company("f");
         var n = Db.Scalar(B, "select count(*) from pdf_master");
@@ -178,7 +178,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J24_sale_purchase_and_item_reports()
+    public void Sale_purchase_and_item_reports()
     {
         var c = Company("g");
         var t1 = Enter(c, "100");
@@ -195,7 +195,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J25_orderdel_deletes_both_halves_of_a_deal()
+    public void Orderdel_deletes_both_halves_of_a_deal()
     {
         var c = Company("h");
         var t = Enter(c);
@@ -214,7 +214,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J26_deals_pending_delivery()
+    public void Deals_pending_delivery()
     {
         var c = Company("j");
         var t1 = Enter(c);
@@ -228,7 +228,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J27_delivery_save_edit_and_delete()
+    public void Delivery_save_edit_and_delete()
     {
         var c = Company("k");
         var t = Enter(c);
@@ -313,7 +313,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J28_delivery_lists_and_details()
+    public void Delivery_lists_and_details()
     {
         var c = Company("n");
         var t = Enter(c);
@@ -330,7 +330,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J29_deliveries_pending_payment()
+    public void Deliveries_pending_payment()
     {
         var c = Company("o");
         var d = Deliver(c, Enter(c), "40", bdt: D(Today.AddDays(-6)));
@@ -347,7 +347,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J30_payment_save_update_and_delete()
+    public void Payment_save_update_and_delete()
     {
         var c = Company("p");
         var d = Deliver(c, Enter(c), "40");
@@ -387,7 +387,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J31_payment_lists_and_details()
+    public void Payment_lists_and_details()
     {
         var c = Company("r");
         var t = Enter(c);
@@ -405,7 +405,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J32_reminders_give_the_discount_by_days_since_the_bill()
+    public void Reminders_give_the_discount_by_days_since_the_bill()
     {
         var c = Company("s");
         Db.Exec(B, "update party_master set GST_APPLICABLE='West Zone' where PA_NO=@p0", c.Buyer);
@@ -424,7 +424,7 @@ public class BrokersTests
     }
 
     [Fact]
-    public void J33_pwdchng_refuses_a_wrong_old_password()
+    public void Pwdchng_refuses_a_wrong_old_password()
     {
         var c = Company("t");
         Assert.Equal("Invalid", (string)Api.Get("pwdchng", ("oldpwd", "nope"), ("newpwd", "x"), ("compid", c.Id))[0]["name"]);

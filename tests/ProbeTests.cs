@@ -1,6 +1,6 @@
 using Xunit;
 
-// J36: the service probes, no database.
+// The service probes, no database.
 public class ProbeTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// J10–J20: the store app (storedb).
+// The store app (storedb).
 public class StoreTests
 {
     const string S = "storedb", Img = "http://127.0.0.1:8081/";
@@ -25,8 +25,8 @@ public class StoreTests
     static string Mail(string text) =>
         Directory.GetFiles(Path.Combine(Api.RunDir, "mail"), "*.eml").Select(File.ReadAllText).Single(m => m.Contains(text));
 
-    [Fact] // J10: categories by name with their position, pages of 6, the important ones by id desc
-    public void J10_categories_front_pages_of_six_and_important()
+    [Fact] // categories by name with their position, pages of 6, the important ones by id desc
+    public void Categories_front_pages_of_six_and_important()
     {
         Clear("8810");
         for (int i = 1; i <= 7; i++) Cat("881000" + i, "zzCat" + i, i == 1 || i == 3 ? "Yes" : "No");
@@ -39,8 +39,8 @@ public class StoreTests
         Assert.Equal(new[] { "8810003", "8810001" }, F(Api.Get("impcatfetch"), "id").Where(x => x.StartsWith("8810")));
     }
 
-    [Fact] // J11: the three newest products by pid
-    public void J11_frontprdfetch_lists_the_three_highest_pids()
+    [Fact] // the three newest products by pid
+    public void Frontprdfetch_lists_the_three_highest_pids()
     {
         Clear("8899");
         foreach (var c in "ABC") Prd("889900" + (c - 'A' + 1), "Top " + c, "8899000");
@@ -50,8 +50,8 @@ public class StoreTests
         Assert.Equal("PC8899003", (string)top[0]["impcat"]);
     }
 
-    [Fact] // J12: category lists page by 6 (all products by 5), the category list by id, counts
-    public void J12_product_lists_page_by_six_and_counts()
+    [Fact] // category lists page by 6 (all products by 5), the category list by id, counts
+    public void Product_lists_page_by_six_and_counts()
     {
         Clear("8812");
         Cat("8812001", "Lamps 8812");
@@ -70,7 +70,7 @@ public class StoreTests
         Assert.Equal(names.Take(5), F(Api.Get("allguestprdlistfetch", ("cnt", n - 7)), "name"));
     }
 
-    [Fact] // J12, J14: registered prices take off the vendor's category discount, as prddetfetch does; another vendor gets none
+    [Fact] // registered prices take off the vendor's category discount, as prddetfetch does; another vendor gets none
     public void Registered_prices_take_off_the_vendor_category_discount()
     {
         Clear("8822");
@@ -93,8 +93,8 @@ public class StoreTests
         Assert.Equal("250 / pc", (string)Api.Get("prddetfetch", ("id", "8822101"), ("uid", "8822901"))[1]["price"]);
     }
 
-    [Fact] // J13: search on product name or category name, regardless of case
-    public void J13_search_matches_name_or_category_regardless_of_case()
+    [Fact] // search on product name or category name, regardless of case
+    public void Search_matches_name_or_category_regardless_of_case()
     {
         Clear("8813");
         Cat("8813001", "Garden Q8813"); Cat("8813002", "Misc 8813");
@@ -109,8 +109,8 @@ public class StoreTests
         Assert.Equal(new[] { "Garden Q8813", "hose q8813" }, F(Api.Get("searchlistfetch", ("crieteria", "q8813")), "name"));
     }
 
-    [Fact] // J14: variant flags and rows of prddetfetch; details list exactly the images the server has
-    public void J14_product_details_variant_flags_and_images()
+    [Fact] // variant flags and rows of prddetfetch; details list exactly the images the server has
+    public void Product_details_variant_flags_and_images()
     {
         Clear("8814");
         Cat("8814001", "Fasteners 8814");
@@ -141,8 +141,8 @@ public class StoreTests
         Assert.Equal(urls, F(r.Skip(1), "imgurl"));
     }
 
-    [Fact] // J15: exactly the banners the image server has
-    public void J15_banfetch_lists_the_banners_on_the_server()
+    [Fact] // exactly the banners the image server has
+    public void Banfetch_lists_the_banners_on_the_server()
     {
         var dir = Path.Combine(Api.RunDir, "files/images/Banner");
         Directory.CreateDirectory(dir);
@@ -160,8 +160,8 @@ public class StoreTests
         }
     }
 
-    [Fact] // J16: reguser stores 'Otp Pending' and the username, mails the OTP; otpchk confirms it once; the mobile is then refused
-    public void J16_reguser_mails_otp_otpchk_confirms_once_and_mobile_is_then_refused()
+    [Fact] // reguser stores 'Otp Pending' and the username, mails the OTP; otpchk confirms it once; the mobile is then refused
+    public void Reguser_mails_otp_otpchk_confirms_once_and_mobile_is_then_refused()
     {
         const string mob = "8816000001";
         Sql("delete from vendor_Master where mobileno=@p0", mob);
@@ -198,8 +198,8 @@ public class StoreTests
         Assert.Equal("Error: the request failed", (string)Api.Get("guestprdlistfetch", ("id", "8812001"), ("cnt", -1)).Single()["name"]);
     }
 
-    [Fact] // J17: the business enquiry is mailed with the fields given, HTML-encoded
-    public void J17_benq_mails_the_enquiry()
+    [Fact] // the business enquiry is mailed with the fields given, HTML-encoded
+    public void Benq_mails_the_enquiry()
     {
         var nm = "Kiran" + Tag;
         Api.Get("benq", ("nm", nm), ("mobno", "9812345678"), ("email", "kiran@biz.example"), ("fulladd", "4 & 5 Park St"), ("msg", "Need 40 hinges, < 50"), ("gstno", "27ABCDE1234F1Z5"));
@@ -209,8 +209,8 @@ public class StoreTests
             "<br/><b>Message : </b> Need 40 hinges, &lt; 50<br/><b>Gst No. : </b>27ABCDE1234F1Z5", eml);
     }
 
-    [Fact] // J18: a vendor's orders with totals, and one order's lines
-    public void J18_getorder_totals_and_orddet_lines()
+    [Fact] // a vendor's orders with totals, and one order's lines
+    public void Getorder_totals_and_orddet_lines()
     {
         Clear("8818");
         Prd("8818101", "Hinge 8818", "8818000"); Prd("8818102", "Latch 8818", "8818000");
@@ -231,8 +231,8 @@ public class StoreTests
         Assert.Equal(new[] { "2", "1" }, F(d, "impcat"));
     }
 
-    [Fact] // J19: vendor profile read and updated
-    public void J19_vendordet_and_updateuser()
+    [Fact] // vendor profile read and updated
+    public void Vendordet_and_updateuser()
     {
         Clear("8819");
         Sql("insert into vendor_Master values(@p0,@p1,@p2,@p3,@p4,'',@p5,@p6,'',@p7)", "8819001", "Arun", "arun@v.example", "9800019001", "Old Lane 1", "9800019001", "pw", "Pending");
@@ -243,8 +243,8 @@ public class StoreTests
         Assert.Equal(new[] { "Arun K", "New Road 9" }, new[] { (string)v["name"], (string)v["impcat"] });
     }
 
-    [Fact] // J20: tokeninsert keeps one token per user; tokeninsert1 stores a token without a user
-    public void J20_tokeninsert_replaces_the_users_token()
+    [Fact] // tokeninsert keeps one token per user; tokeninsert1 stores a token without a user
+    public void Tokeninsert_replaces_the_users_token()
     {
         const string uid = "8820900";
         Api.Get("tokeninsert", ("token", "old" + Tag), ("uid", uid));

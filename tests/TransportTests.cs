@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// J1-J9: the transport app (quareto).
+// The transport app (quareto).
 public class TransportTests
 {
     const string Q = "quareto";
