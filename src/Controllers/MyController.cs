@@ -30,15 +30,15 @@ namespace WebApplication2.Controllers
         {
             try
             {
-                if (Directory.Exists(HttpContext.Current.Server.MapPath("images/orderdeta/" +"1")))
+                if (Directory.Exists(HttpContext.Current.Server.MapPath("images/orderdeta/1")))
                 {
 
                 }
                 else
                 {
-                    Directory.CreateDirectory(HttpContext.Current.Server.MapPath("images/orderdeta/" +"1"));
+                    Directory.CreateDirectory(HttpContext.Current.Server.MapPath("images/orderdeta/1"));
                 }
-                string strFileLocation = HttpContext.Current.Server.MapPath("images/orderdeta/" + "1") + "/" + "obvirix1" + "2.pdf";
+                string strFileLocation = HttpContext.Current.Server.MapPath("images/orderdeta/1") + "/obvirix12.pdf";
 
                 if (File.Exists(strFileLocation))
                 {
@@ -132,7 +132,7 @@ namespace WebApplication2.Controllers
 
                     para3.Font.Color = iTextSharp.text.BaseColor.WHITE;
                     chunckphrase = new Phrase();
-                    chunkForheader = new Chunk("Weight/" + "Qty" + "\n");
+                    chunkForheader = new Chunk("Weight/Qty" + "\n");
                     chunckphrase.Add(chunkForheader);
                     para3.Add(chunckphrase);
 

@@ -77,7 +77,7 @@ namespace WebApplication2.Models
 
             // The file name and folder are fixed, so each call overwrites the same PDF at this
             // path; FileMode.Create truncates any existing file rather than failing.
-            string path = System.Web.HttpContext.Current.Server.MapPath("images/orderdeta/1") + '/' + 11 + ".pdf";
+            string path = System.Web.HttpContext.Current.Server.MapPath("images/orderdeta/1") + "/11.pdf";
             using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
             {
                 Document document = new Document();
@@ -86,17 +86,17 @@ namespace WebApplication2.Models
                 // The document must be opened before any Add call; iTextSharp rejects content
                 // added to an unopened document.
                 document.Open();
-                iTextSharp.text.Font day = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 42, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
-                iTextSharp.text.Font cust = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14, iTextSharp.text.Font.BOLDITALIC, iTextSharp.text.BaseColor.BLACK);
-                iTextSharp.text.Font warn = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.RED);
-                iTextSharp.text.Font admin = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
-                iTextSharp.text.Font heading = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.WHITE);
-                iTextSharp.text.Font value = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
-                iTextSharp.text.Font signature = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14, iTextSharp.text.Font.UNDERLINE, iTextSharp.text.BaseColor.BLUE);
+                iTextSharp.text.Font bolded = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 42, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
+                iTextSharp.text.Font subbodrbold = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14, iTextSharp.text.Font.BOLDITALIC, iTextSharp.text.BaseColor.BLACK);
+                iTextSharp.text.Font NRMLFONTRED = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.RED);
+                iTextSharp.text.Font NRMLFONT = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
+                iTextSharp.text.Font NRMLFONTWHITE = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.WHITE);
+                iTextSharp.text.Font NRMLFONTBLACK = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
+                iTextSharp.text.Font NRMLFONT2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14, iTextSharp.text.Font.UNDERLINE, iTextSharp.text.BaseColor.BLUE);
                 // The fonts and chunks declared here are not applied to any content added to the
                 // document.
-                iTextSharp.text.Chunk br = new iTextSharp.text.Chunk(" ");
-                iTextSharp.text.Chunk budgernewline = new iTextSharp.text.Chunk("TEST" + '\n' + '\n');
+                iTextSharp.text.Chunk glue = new iTextSharp.text.Chunk(" ");
+                iTextSharp.text.Chunk chunkForBuyerName = new iTextSharp.text.Chunk("TEST\n\n");
                 iTextSharp.text.Chunk c = new iTextSharp.text.Chunk("Sauda Details");
                 iTextSharp.text.Phrase phrase = new iTextSharp.text.Phrase();
                 phrase.Add(c);
