@@ -85,7 +85,7 @@ namespace WebApplication2.Controllers
                     com.CommandText = "SELECT compinitial FROM comp_master where cid=@cid";
                     com.Parameters.Clear();
                     // A null company id is sent as "" rather than as a missing parameter.
-                    com.Parameters.AddWithValue("@cid", (object)ord[0].compid ?? "");
+                    com.Parameters.AddWithValue("@cid", ord[0].compid ?? "");
                     // If no company row matches, ExecuteScalar returns null and ToString throws.
                     // The initials then stay "", so deal numbers in the summary have no prefix.
                     compinitials = com.ExecuteScalar().ToString();
@@ -268,12 +268,12 @@ namespace WebApplication2.Controllers
 
                         // The deal date defaults to today in India time. A missing or unparsable
                         // sdt keeps that default instead of failing the order.
-                        string pmail = indianTime.ToString("yyyyMMdd");
+                        string pdate = indianTime.ToString("yyyyMMdd");
                         try
                         {
                             // yyyyMMdd is all digits, for example 20240315. It is placed unquoted
                             // inside convert(varchar, ...,1) in both inserts.
-                            pmail = Convert.ToDateTime(ord[i].sdt).ToString("yyyyMMdd");
+                            pdate = Convert.ToDateTime(ord[i].sdt).ToString("yyyyMMdd");
                         }
                         catch
                         {
@@ -305,44 +305,44 @@ namespace WebApplication2.Controllers
                         // Values are positional, so their order must match the sale_register
                         // column order exactly. The literals '0', '', '' and 'Pending' fill fixed
                         // columns.
-                        com.CommandText = "insert into sale_register values (Convert(varchar," + indianTime.ToString("yyyyMMdd") + ",1), @tno,@party1,@party2,@pid,@qty,@price,@bkg,'0','',@pkg,@bc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pmail + ",1))";
+                        com.CommandText = "insert into sale_register values (Convert(varchar," + indianTime.ToString("yyyyMMdd") + ",1), @tno,@party1,@party2,@pid,@qty,@price,@bkg,'0','',@pkg,@bc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pdate + ",1))";
                         com.Parameters.Clear();
                         com.Parameters.AddWithValue("@tno", tno.ToString());
                         // In the sale row party1 is the seller (spaid) and party2 the buyer
                         // (ppaid). The purchase insert reverses them.
-                        com.Parameters.AddWithValue("@party1", (object)ord[i].spaid ?? "");
-                        com.Parameters.AddWithValue("@party2", (object)ord[i].ppaid ?? "");
-                        com.Parameters.AddWithValue("@pid", (object)ord[i].pid ?? "");
-                        com.Parameters.AddWithValue("@qty", (object)ord[i].qty ?? "");
-                        com.Parameters.AddWithValue("@price", (object)ord[i].price ?? "");
-                        com.Parameters.AddWithValue("@bkg", (object)ord[i].sbkg ?? "");
-                        com.Parameters.AddWithValue("@pkg", (object)ord[i].pkg ?? "");
-                        com.Parameters.AddWithValue("@bc", (object)ord[i].sbc ?? "");
-                        com.Parameters.AddWithValue("@compid", (object)ord[i].compid ?? "");
-                        com.Parameters.AddWithValue("@wt", (object)ord[i].wt ?? "");
-                        com.Parameters.AddWithValue("@brand", (object)ord[i].brand ?? "");
-                        com.Parameters.AddWithValue("@terms", (object)ord[i].terms ?? "");
+                        com.Parameters.AddWithValue("@party1", ord[i].spaid ?? "");
+                        com.Parameters.AddWithValue("@party2", ord[i].ppaid ?? "");
+                        com.Parameters.AddWithValue("@pid", ord[i].pid ?? "");
+                        com.Parameters.AddWithValue("@qty", ord[i].qty ?? "");
+                        com.Parameters.AddWithValue("@price", ord[i].price ?? "");
+                        com.Parameters.AddWithValue("@bkg", ord[i].sbkg ?? "");
+                        com.Parameters.AddWithValue("@pkg", ord[i].pkg ?? "");
+                        com.Parameters.AddWithValue("@bc", ord[i].sbc ?? "");
+                        com.Parameters.AddWithValue("@compid", ord[i].compid ?? "");
+                        com.Parameters.AddWithValue("@wt", ord[i].wt ?? "");
+                        com.Parameters.AddWithValue("@brand", ord[i].brand ?? "");
+                        com.Parameters.AddWithValue("@terms", ord[i].terms ?? "");
                         com.ExecuteNonQuery();
 
 
                         // Mirrors the sale insert with the same tno, quantity, price and weight.
                         // Parties are swapped, and the buyer's bkg and bc fields are used instead
                         // of the seller's.
-                        com.CommandText = "insert into Purchase_register values(Convert(varchar," + indianTime.ToString("yyyyMMdd") + ",1), @tno,@party1,@party2,@pid,@qty,@price,@bkg,'0','',@pkg,@bc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pmail + ",1))";
+                        com.CommandText = "insert into Purchase_register values(Convert(varchar," + indianTime.ToString("yyyyMMdd") + ",1), @tno,@party1,@party2,@pid,@qty,@price,@bkg,'0','',@pkg,@bc,@compid,'','Pending',@wt,@brand,@terms,convert(varchar," + pdate + ",1))";
                         com.Parameters.Clear();
                         com.Parameters.AddWithValue("@tno", tno.ToString());
-                        com.Parameters.AddWithValue("@party1", (object)ord[i].ppaid ?? "");
-                        com.Parameters.AddWithValue("@party2", (object)ord[i].spaid ?? "");
-                        com.Parameters.AddWithValue("@pid", (object)ord[i].pid ?? "");
-                        com.Parameters.AddWithValue("@qty", (object)ord[i].qty ?? "");
-                        com.Parameters.AddWithValue("@price", (object)ord[i].price ?? "");
-                        com.Parameters.AddWithValue("@bkg", (object)ord[i].pbkg ?? "");
-                        com.Parameters.AddWithValue("@pkg", (object)ord[i].pkg ?? "");
-                        com.Parameters.AddWithValue("@bc", (object)ord[i].pbc ?? "");
-                        com.Parameters.AddWithValue("@compid", (object)ord[i].compid ?? "");
-                        com.Parameters.AddWithValue("@wt", (object)ord[i].wt ?? "");
-                        com.Parameters.AddWithValue("@brand", (object)ord[i].brand ?? "");
-                        com.Parameters.AddWithValue("@terms", (object)ord[i].terms ?? "");
+                        com.Parameters.AddWithValue("@party1", ord[i].ppaid ?? "");
+                        com.Parameters.AddWithValue("@party2", ord[i].spaid ?? "");
+                        com.Parameters.AddWithValue("@pid", ord[i].pid ?? "");
+                        com.Parameters.AddWithValue("@qty", ord[i].qty ?? "");
+                        com.Parameters.AddWithValue("@price", ord[i].price ?? "");
+                        com.Parameters.AddWithValue("@bkg", ord[i].pbkg ?? "");
+                        com.Parameters.AddWithValue("@pkg", ord[i].pkg ?? "");
+                        com.Parameters.AddWithValue("@bc", ord[i].pbc ?? "");
+                        com.Parameters.AddWithValue("@compid", ord[i].compid ?? "");
+                        com.Parameters.AddWithValue("@wt", ord[i].wt ?? "");
+                        com.Parameters.AddWithValue("@brand", ord[i].brand ?? "");
+                        com.Parameters.AddWithValue("@terms", ord[i].terms ?? "");
                         com.ExecuteNonQuery();
                         tr.Commit();
                         //---------------------
@@ -356,7 +356,7 @@ namespace WebApplication2.Controllers
                         // @pano is set once and shared by the four lookups below. None of them
                         // clears Parameters, so the buyer id stays bound to each query.
                         com.Parameters.Clear();
-                        com.Parameters.AddWithValue("@pano", (object)ord[i].ppaid ?? "");
+                        com.Parameters.AddWithValue("@pano", ord[i].ppaid ?? "");
 
                         try
                         {

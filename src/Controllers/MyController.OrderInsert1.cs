@@ -52,8 +52,8 @@ namespace WebApplication2.Controllers
                     cmd.ExecuteNonQuery();
               
                 
-                string ki;
-                ki = "";
+                string initial;
+                initial = "";
                 
                     cmd.Parameters.Clear();
                     cmd.Parameters.AddWithValue("@cid", ord[0].compid ?? "");
@@ -61,21 +61,21 @@ namespace WebApplication2.Controllers
                     try
                     {
                         cmd.CommandText = "SELECT compinitial FROM comp_master where cid=@cid";
-                        ki = cmd.ExecuteScalar().ToString();
+                        initial = cmd.ExecuteScalar().ToString();
                        
                     }
                     catch
                     { }
-                    string wr;
-                    wr = "";
+                    string brokername;
+                    brokername = "";
                     try
                     {
                         cmd.CommandText = "SELECT cnm FROM comp_master where cid=@cid";
-                        wr = cmd.ExecuteScalar().ToString();
+                        brokername = cmd.ExecuteScalar().ToString();
                     }
                     catch (Exception ex)
                     {
-                        wr = "";
+                        brokername = "";
                     }
 
                     string add;
@@ -151,7 +151,7 @@ namespace WebApplication2.Controllers
 
 
                         //Head
-                        Chunk chunk = new Chunk("\n"+wr+"\n\n", Headingfont);
+                        Chunk chunk = new Chunk("\n"+brokername+"\n\n", Headingfont);
                         Chunk chunk1 = new Chunk(add+"\n\n", Termsfont2);
                         Chunk chunk2 = new Chunk("Sauda Details", Termsfont1);
                         Phrase ph1 = new Phrase();
@@ -292,7 +292,7 @@ namespace WebApplication2.Controllers
                                 ph3 = new Paragraph();
                                 ph3.Alignment = Element.ALIGN_LEFT;
                                 ph = new Phrase();
-                                ch3 = new Chunk(": " + ki + sr.ToString(), Termsfont13);
+                                ch3 = new Chunk(": " + initial + sr.ToString(), Termsfont13);
                                 ph.Add(ch3);
                                 ph3.Add(ph);
                                 ph3.ExtraParagraphSpace = 2f;
@@ -737,7 +737,7 @@ namespace WebApplication2.Controllers
 
 
 
-                                sautadate = sautadate + "`" +ki+ sr.ToString();
+                                sautadate = sautadate + "`" +initial+ sr.ToString();
                                 sautadate = sautadate + "`" + ord[i].PPANM;
                                 sautadate = sautadate + "`" + address;
                                 sautadate = sautadate + "`" + pacontact;

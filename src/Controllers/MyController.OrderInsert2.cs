@@ -134,9 +134,9 @@ namespace WebApplication2.Controllers
                         iTextSharp.text.Font fntHead3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14f, iTextSharp.text.Font.BOLDITALIC, iTextSharp.text.BaseColor.BLACK);
 
                         iTextSharp.text.Font fnt = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 9f, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
-                        iTextSharp.text.Font fnt2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 9f, 0, iTextSharp.text.BaseColor.BLACK);
+                        iTextSharp.text.Font fnt2 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 9f, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
                         iTextSharp.text.Font fnt3 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10f, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK);
-                        iTextSharp.text.Font fnt4 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10f, 0, iTextSharp.text.BaseColor.BLACK);
+                        iTextSharp.text.Font fnt4 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 10f, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
                         iTextSharp.text.Font fnt5 = new iTextSharp.text.Font(iTextSharp.text.Font.FontFamily.TIMES_ROMAN, 14f, iTextSharp.text.Font.UNDERLINE, iTextSharp.text.BaseColor.BLUE);
 
                         Chunk c4 = new Chunk("\n" + brokername + "\n\n", fntHead);
@@ -198,27 +198,27 @@ namespace WebApplication2.Controllers
                         cell3a.BorderWidth = 0;
                         table3a.AddCell(cell3a);
                         table3a.WidthPercentage = 95;
-                        table3a.HorizontalAlignment = 1;
+                        table3a.HorizontalAlignment = Element.ALIGN_CENTER;
 
                         doc.Add(table3a);
 
-                        for (int mat = 0; mat < ord.Count; mat++)
+                        for (int i = 0; i < ord.Count; i++)
                         {
                             cmd.Parameters.Clear();
-                            cmd.Parameters.AddWithValue("@ppaid", ord[mat].ppaid ?? "");
-                            cmd.Parameters.AddWithValue("@spaid", ord[mat].spaid ?? "");
-                            cmd.Parameters.AddWithValue("@pid", ord[mat].pid ?? "");
-                            cmd.Parameters.AddWithValue("@qty", ord[mat].qty ?? "");
-                            cmd.Parameters.AddWithValue("@price", ord[mat].price ?? "");
-                            cmd.Parameters.AddWithValue("@sbkg", ord[mat].sbkg ?? "");
-                            cmd.Parameters.AddWithValue("@pbkg", ord[mat].pbkg ?? "");
-                            cmd.Parameters.AddWithValue("@pkg", ord[mat].pkg ?? "");
-                            cmd.Parameters.AddWithValue("@sbc", ord[mat].sbc ?? "");
-                            cmd.Parameters.AddWithValue("@pbc", ord[mat].pbc ?? "");
-                            cmd.Parameters.AddWithValue("@compid", ord[mat].compid ?? "");
-                            cmd.Parameters.AddWithValue("@wt", ord[mat].wt ?? "");
-                            cmd.Parameters.AddWithValue("@brand", ord[mat].brand ?? "");
-                            cmd.Parameters.AddWithValue("@terms", ord[mat].terms ?? "");
+                            cmd.Parameters.AddWithValue("@ppaid", ord[i].ppaid ?? "");
+                            cmd.Parameters.AddWithValue("@spaid", ord[i].spaid ?? "");
+                            cmd.Parameters.AddWithValue("@pid", ord[i].pid ?? "");
+                            cmd.Parameters.AddWithValue("@qty", ord[i].qty ?? "");
+                            cmd.Parameters.AddWithValue("@price", ord[i].price ?? "");
+                            cmd.Parameters.AddWithValue("@sbkg", ord[i].sbkg ?? "");
+                            cmd.Parameters.AddWithValue("@pbkg", ord[i].pbkg ?? "");
+                            cmd.Parameters.AddWithValue("@pkg", ord[i].pkg ?? "");
+                            cmd.Parameters.AddWithValue("@sbc", ord[i].sbc ?? "");
+                            cmd.Parameters.AddWithValue("@pbc", ord[i].pbc ?? "");
+                            cmd.Parameters.AddWithValue("@compid", ord[i].compid ?? "");
+                            cmd.Parameters.AddWithValue("@wt", ord[i].wt ?? "");
+                            cmd.Parameters.AddWithValue("@brand", ord[i].brand ?? "");
+                            cmd.Parameters.AddWithValue("@terms", ord[i].terms ?? "");
                             string purpaaddress = " ";
                             try
                             {
@@ -228,11 +228,11 @@ namespace WebApplication2.Controllers
                             catch
                             {
                             }
-                            string purchaseaddress = "";
+                            string pacontact = "";
                             try
                             {
                                 cmd.CommandText = "Select Contactno from party_master where PA_NO=@ppaid";
-                                purchaseaddress = cmd.ExecuteScalar().ToString();
+                                pacontact = cmd.ExecuteScalar().ToString();
                             }
                             catch
                             {
@@ -318,7 +318,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].PPANM, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].PPANM, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -382,7 +382,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + purchaseaddress, fnt2);
+                            chunkaddr = new Chunk(": " + pacontact, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -446,7 +446,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].PNM, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].PNM, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -478,7 +478,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].brand, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].brand, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -510,7 +510,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].pkg, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].pkg, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -542,7 +542,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].price, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].price, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -574,7 +574,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].qty, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].qty, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -606,7 +606,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].wt, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].wt, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -638,7 +638,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].sdt, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].sdt, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -670,7 +670,7 @@ namespace WebApplication2.Controllers
                             para4a = new Paragraph();
                             para4a.Alignment = Element.ALIGN_LEFT;
                             addr = new Phrase();
-                            chunkaddr = new Chunk(": " + ord[mat].terms, fnt2);
+                            chunkaddr = new Chunk(": " + ord[i].terms, fnt2);
                             addr.Add(chunkaddr);
                             para4a.Add(addr);
                             para4a.ExtraParagraphSpace = 2;
@@ -682,7 +682,7 @@ namespace WebApplication2.Controllers
                             table3.AddCell(cell3);
 
                             table3.WidthPercentage = 95;
-                            table3.HorizontalAlignment = 1;
+                            table3.HorizontalAlignment = Element.ALIGN_CENTER;
 
                             doc.Add(table3);
 
@@ -700,7 +700,7 @@ namespace WebApplication2.Controllers
 
                             try
                             {
-                                pdate = Convert.ToDateTime(ord[mat].sdt).ToString("yyyyMMdd");
+                                pdate = Convert.ToDateTime(ord[i].sdt).ToString("yyyyMMdd");
                             }
                             catch { }
                             SqlTransaction tr = dc.BeginTransaction();
@@ -719,23 +719,23 @@ namespace WebApplication2.Controllers
                 else
                 {
 
-                    for (int mat = 0; mat < ord.Count; mat++)
+                    for (int i = 0; i < ord.Count; i++)
                     {
                         cmd.Parameters.Clear();
-                        cmd.Parameters.AddWithValue("@ppaid", ord[mat].ppaid ?? "");
-                        cmd.Parameters.AddWithValue("@spaid", ord[mat].spaid ?? "");
-                        cmd.Parameters.AddWithValue("@pid", ord[mat].pid ?? "");
-                        cmd.Parameters.AddWithValue("@qty", ord[mat].qty ?? "");
-                        cmd.Parameters.AddWithValue("@price", ord[mat].price ?? "");
-                        cmd.Parameters.AddWithValue("@sbkg", ord[mat].sbkg ?? "");
-                        cmd.Parameters.AddWithValue("@pbkg", ord[mat].pbkg ?? "");
-                        cmd.Parameters.AddWithValue("@pkg", ord[mat].pkg ?? "");
-                        cmd.Parameters.AddWithValue("@sbc", ord[mat].sbc ?? "");
-                        cmd.Parameters.AddWithValue("@pbc", ord[mat].pbc ?? "");
-                        cmd.Parameters.AddWithValue("@compid", ord[mat].compid ?? "");
-                        cmd.Parameters.AddWithValue("@wt", ord[mat].wt ?? "");
-                        cmd.Parameters.AddWithValue("@brand", ord[mat].brand ?? "");
-                        cmd.Parameters.AddWithValue("@terms", ord[mat].terms ?? "");
+                        cmd.Parameters.AddWithValue("@ppaid", ord[i].ppaid ?? "");
+                        cmd.Parameters.AddWithValue("@spaid", ord[i].spaid ?? "");
+                        cmd.Parameters.AddWithValue("@pid", ord[i].pid ?? "");
+                        cmd.Parameters.AddWithValue("@qty", ord[i].qty ?? "");
+                        cmd.Parameters.AddWithValue("@price", ord[i].price ?? "");
+                        cmd.Parameters.AddWithValue("@sbkg", ord[i].sbkg ?? "");
+                        cmd.Parameters.AddWithValue("@pbkg", ord[i].pbkg ?? "");
+                        cmd.Parameters.AddWithValue("@pkg", ord[i].pkg ?? "");
+                        cmd.Parameters.AddWithValue("@sbc", ord[i].sbc ?? "");
+                        cmd.Parameters.AddWithValue("@pbc", ord[i].pbc ?? "");
+                        cmd.Parameters.AddWithValue("@compid", ord[i].compid ?? "");
+                        cmd.Parameters.AddWithValue("@wt", ord[i].wt ?? "");
+                        cmd.Parameters.AddWithValue("@brand", ord[i].brand ?? "");
+                        cmd.Parameters.AddWithValue("@terms", ord[i].terms ?? "");
                         string purpaaddress = " ";
                         try
                         {
@@ -745,11 +745,11 @@ namespace WebApplication2.Controllers
                         catch
                         {
                         }
-                        string purchaseaddress = "";
+                        string pacontact = "";
                         try
                         {
                             cmd.CommandText = "Select Contactno from party_master where PA_NO=@ppaid";
-                            purchaseaddress = cmd.ExecuteScalar().ToString();
+                            pacontact = cmd.ExecuteScalar().ToString();
                         }
                         catch
                         {
@@ -786,7 +786,7 @@ namespace WebApplication2.Controllers
 
                         try
                         {
-                            pdate = Convert.ToDateTime(ord[mat].sdt).ToString("yyyyMMdd");
+                            pdate = Convert.ToDateTime(ord[i].sdt).ToString("yyyyMMdd");
                         }
                         catch { }
                         SqlTransaction tr = dc.BeginTransaction();
@@ -797,7 +797,7 @@ namespace WebApplication2.Controllers
                         cmd.ExecuteNonQuery();
                         tr.Commit();
 
-                        s1.Add(new Whatsappdeta { ono = initial + Tno, odt = indiantime.ToString("dd-MMM-yy"), seller = ord[0].SPANM, purchase = ord[mat].PPANM, puradd = purpaaddress, purcnt = purchaseaddress, purgstno = purgstno, purfssaino = purfssaino, productnm = ord[mat].PNM, brand = ord[mat].brand, pkg = ord[mat].pkg, price = ord[mat].price, qty = ord[mat].qty, wt = ord[mat].wt, sdt = ord[mat].sdt, terms = ord[mat].terms, shtype = shtype });
+                        s1.Add(new Whatsappdeta { ono = initial + Tno, odt = indiantime.ToString("dd-MMM-yy"), seller = ord[0].SPANM, purchase = ord[i].PPANM, puradd = purpaaddress, purcnt = pacontact, purgstno = purgstno, purfssaino = purfssaino, productnm = ord[i].PNM, brand = ord[i].brand, pkg = ord[i].pkg, price = ord[i].price, qty = ord[i].qty, wt = ord[i].wt, sdt = ord[i].sdt, terms = ord[i].terms, shtype = shtype });
 
                     }
                 }
