@@ -17,7 +17,7 @@ namespace WebApplication2.Controllers
         [HttpGet]
         public IEnumerable<Myclass> achistory(string pa_no, string det,string det1)
         {
-            List<Myclass> emp = new List<Myclass>();
+            List<Myclass> entries = new List<Myclass>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
             con.ConnectionString = ConfigurationManager.ConnectionStrings["obvirixledger"].ConnectionString;
@@ -67,29 +67,29 @@ namespace WebApplication2.Controllers
                     }
                     if (cr > 0 && dr == 0)
                     {
-                        emp.Add(new Myclass { id = dt["t_no"].ToString(), name = dt["narration"].ToString(), impcat = "Credit", mrp = cr.ToString(), unit = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MMM-yy") });
+                        entries.Add(new Myclass { id = dt["t_no"].ToString(), name = dt["narration"].ToString(), impcat = "Credit", mrp = cr.ToString(), unit = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MMM-yy") });
                     }
                     if (dr > 0 && cr == 0)
                     {
-                        emp.Add(new Myclass { id = dt["t_no"].ToString(), name = dt["narration"].ToString(), impcat = "Debit", mrp = dr.ToString(), unit = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MMM-yy") });
+                        entries.Add(new Myclass { id = dt["t_no"].ToString(), name = dt["narration"].ToString(), impcat = "Debit", mrp = dr.ToString(), unit = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MMM-yy") });
                     }
                 }
                 con.Close();
             }
             catch (Exception e)
             {
-                emp.Add(new Myclass { id = Fault(e) });
+                entries.Add(new Myclass { id = Fault(e) });
             }
             finally
             {
                 con.Close();
             }
-            return emp.ToList();
+            return entries.ToList();
         }
         [HttpGet]
         public IEnumerable<Orderdet> saleorder(string frdt, string todt, string pano,string compid)
         {
-            List<Orderdet> emp = new List<Orderdet>();
+            List<Orderdet> deals = new List<Orderdet>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
@@ -127,25 +127,25 @@ namespace WebApplication2.Controllers
                     catch
                     {
                     }
-                    emp.Add(new Orderdet { oid = dt["tno"].ToString(), stat = dt["stat"].ToString(), pid = dt["pid"].ToString(), PNM = dt["pname"].ToString(), PPANM = dt["PA_NAME"].ToString(), PPANO = dt["OPNO"].ToString(), qty = dt["QTY"].ToString(), price = dt["RATE"].ToString(), pkg = dt["PACKAGING_in_qlt"].ToString(),sbc=dt["sbc"].ToString(),sbkg=dt["bkg_rate"].ToString(),pbkg=dt["pbkgrt"].ToString(),pbc=dt["pbc"].ToString(), det = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MM-yy"), brand = dt["brand"].ToString(), wt = dt["wt"].ToString(), remark = dt["terms"].ToString(), sdt = sdt });
+                    deals.Add(new Orderdet { oid = dt["tno"].ToString(), stat = dt["stat"].ToString(), pid = dt["pid"].ToString(), PNM = dt["pname"].ToString(), PPANM = dt["PA_NAME"].ToString(), PPANO = dt["OPNO"].ToString(), qty = dt["QTY"].ToString(), price = dt["RATE"].ToString(), pkg = dt["PACKAGING_in_qlt"].ToString(),sbc=dt["sbc"].ToString(),sbkg=dt["bkg_rate"].ToString(),pbkg=dt["pbkgrt"].ToString(),pbc=dt["pbc"].ToString(), det = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MM-yy"), brand = dt["brand"].ToString(), wt = dt["wt"].ToString(), remark = dt["terms"].ToString(), sdt = sdt });
                 }
                 con.Close();
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = Fault(e) });
+                deals.Add(new Orderdet { oid = Fault(e) });
 
             }
             finally
             {
                 con.Close();
             }
-            return emp.ToList();
+            return deals.ToList();
         }
         [HttpGet]
         public IEnumerable<Orderdet> itemorder(string frdt, string todt, string compid)
         {
-            List<Orderdet> emp = new List<Orderdet>();
+            List<Orderdet> items = new List<Orderdet>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
@@ -164,13 +164,13 @@ namespace WebApplication2.Controllers
                 con.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = con;
                 con.Open();
-                string prc1, prc2, wt1, wt2;
-                prc1 = "(select sum(Convert(float,qty)) from sale_register where pid=sr.pid and stat='Pending'  and compid=@compid and tdate<=convert(varchar,@todt,1) and tdate>=convert(varchar,@frdt,1))";
-                prc2 = "(select sum(Convert(float,qty)) from sale_register where pid=sr.pid and stat='Confirm'  and compid=@compid and tdate<=convert(varchar,@todt,1) and tdate>=convert(varchar,@frdt,1))";
+                string qty1, qty2, wt1, wt2;
+                qty1 = "(select sum(Convert(float,qty)) from sale_register where pid=sr.pid and stat='Pending'  and compid=@compid and tdate<=convert(varchar,@todt,1) and tdate>=convert(varchar,@frdt,1))";
+                qty2 = "(select sum(Convert(float,qty)) from sale_register where pid=sr.pid and stat='Confirm'  and compid=@compid and tdate<=convert(varchar,@todt,1) and tdate>=convert(varchar,@frdt,1))";
                 wt1 = "(select sum(Convert(float,wt)) from sale_register where pid=sr.pid and stat='Pending'  and compid=@compid and tdate<=convert(varchar,@todt,1) and tdate>=convert(varchar,@frdt,1))";
                 wt2 = "(select sum(Convert(float,wt)) from sale_register where pid=sr.pid and stat='Confirm'  and compid=@compid and tdate<=convert(varchar,@todt,1) and tdate>=convert(varchar,@frdt,1))";
                 string st;
-                st = "SELECT distinct im.pname, sr.pid, "+prc1+" as Pending, "+prc2+" as Confirm, "+wt1+" as Pendingwt, "+wt2+" as Confirmwt  FROM sale_register sr, itemmaster im WHERE im.pno=sr.pid and im.compid=sr.compid    and sr.compid=@compid and sr.tdate<=convert(varchar,@todt,1) and sr.tdate>=convert(varchar,@frdt,1) order by im.pname";
+                st = "SELECT distinct im.pname, sr.pid, "+qty1+" as Pending, "+qty2+" as Confirm, "+wt1+" as Pendingwt, "+wt2+" as Confirmwt  FROM sale_register sr, itemmaster im WHERE im.pno=sr.pid and im.compid=sr.compid    and sr.compid=@compid and sr.tdate<=convert(varchar,@todt,1) and sr.tdate>=convert(varchar,@frdt,1) order by im.pname";
                 da = new SqlDataAdapter(st, con);
                 da.SelectCommand.Parameters.AddWithValue("@compid", compid ?? "");
                 da.SelectCommand.Parameters.AddWithValue("@todt", Convert.ToInt64(todt));
@@ -200,25 +200,25 @@ namespace WebApplication2.Controllers
                         conwt = Convert.ToDouble(dt["Confirmwt"].ToString());
                     }
                     catch { }
-                    emp.Add(new Orderdet { pid = dt["pid"].ToString(), PNM = dt["pname"].ToString(), PPANM = pnd.ToString(), qty = con1.ToString(), brand= pndwt.ToString(), wt = conwt.ToString()});
+                    items.Add(new Orderdet { pid = dt["pid"].ToString(), PNM = dt["pname"].ToString(), PPANM = pnd.ToString(), qty = con1.ToString(), brand= pndwt.ToString(), wt = conwt.ToString()});
                 }
                 con.Close();
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = Fault(e) });
+                items.Add(new Orderdet { oid = Fault(e) });
 
             }
             finally
             {
                 con.Close();
             }
-            return emp.ToList();
+            return items.ToList();
         }
         [HttpGet]
         public IEnumerable<Orderdet> purchaseorder(string frdt, string todt, string pano,string compid)
         {
-            List<Orderdet> emp = new List<Orderdet>();
+            List<Orderdet> deals = new List<Orderdet>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
@@ -256,25 +256,25 @@ namespace WebApplication2.Controllers
                     catch
                     {
                     }
-                    emp.Add(new Orderdet { oid = dt["tno"].ToString(), stat = dt["stat"].ToString(), pid = dt["pid"].ToString(), PNM = dt["pname"].ToString(), SPANM = dt["PA_NAME"].ToString(), SPANO = dt["OPNO"].ToString(), qty = dt["QTY"].ToString(), price = dt["RATE"].ToString(), pkg = dt["PACKAGING_in_qtl"].ToString(), sbc = dt["sbc"].ToString(), sbkg = dt["sbkgrt"].ToString(), pbkg = dt["bkg_rate"].ToString(), pbc = dt["pbc"].ToString(),det = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MM-yy"), brand = dt["brand"].ToString(), wt = dt["wt"].ToString(), remark = dt["terms"].ToString(), sdt = sdt });
+                    deals.Add(new Orderdet { oid = dt["tno"].ToString(), stat = dt["stat"].ToString(), pid = dt["pid"].ToString(), PNM = dt["pname"].ToString(), SPANM = dt["PA_NAME"].ToString(), SPANO = dt["OPNO"].ToString(), qty = dt["QTY"].ToString(), price = dt["RATE"].ToString(), pkg = dt["PACKAGING_in_qtl"].ToString(), sbc = dt["sbc"].ToString(), sbkg = dt["sbkgrt"].ToString(), pbkg = dt["bkg_rate"].ToString(), pbc = dt["pbc"].ToString(),det = Convert.ToDateTime(dt["tdate"].ToString()).ToString("dd-MM-yy"), brand = dt["brand"].ToString(), wt = dt["wt"].ToString(), remark = dt["terms"].ToString(), sdt = sdt });
                 }
                 con.Close();
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = Fault(e) });
+                deals.Add(new Orderdet { oid = Fault(e) });
 
             }
             finally
             {
                 con.Close();
             }
-            return emp.ToList();
+            return deals.ToList();
         }
         [HttpGet]
         public IEnumerable<Orderdet> orderdel(string oid,string compid)
         {
-            List<Orderdet> emp = new List<Orderdet>();
+            List<Orderdet> result = new List<Orderdet>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
@@ -335,29 +335,29 @@ namespace WebApplication2.Controllers
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
                     }
-                    emp.Add(new Orderdet { remark = "OK"});
+                    result.Add(new Orderdet { remark = "OK"});
                 }
                 else
                 {
-                    emp.Add(new Orderdet { remark = "NO" });
+                    result.Add(new Orderdet { remark = "NO" });
                 }
                 con.Close();
             }
             catch (Exception e)
             {
-                emp.Add(new Orderdet { oid = Fault(e) });
+                result.Add(new Orderdet { oid = Fault(e) });
 
             }
             finally
             {
                 con.Close();
             }
-            return emp.ToList();
+            return result.ToList();
         }
         [HttpGet]
         public IEnumerable<Myclass> pwdchng(string oldpwd,string newpwd, string compid)
         {
-            List<Myclass> emp = new List<Myclass>();
+            List<Myclass> result = new List<Myclass>();
             SqlCommand cmd = new SqlCommand();
             SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
@@ -381,24 +381,24 @@ namespace WebApplication2.Controllers
                     cmd.Parameters.AddWithValue("@a", newpwd);
                     cmd.ExecuteScalar();
 
-                    emp.Add(new Myclass { name = "ok"   });
+                    result.Add(new Myclass { name = "ok"   });
                 }
                 else
                 {
-                    emp.Add(new Myclass {name="Invalid" });
+                    result.Add(new Myclass {name="Invalid" });
                 }
                 con.Close();
             }
             catch (Exception e)
             {
-                emp.Add(new Myclass { name=Fault(e), id="" ,impcat=""});
+                result.Add(new Myclass { name=Fault(e), id="" ,impcat=""});
 
             }
             finally
             {
                 con.Close();
             }
-            return emp.ToList();
+            return result.ToList();
         }
 
         private List<Myclass> emp = new List<Myclass>();

@@ -13,7 +13,7 @@ namespace WebApplication2.Controllers
         [HttpGet]
         public IEnumerable<Del_Details> dellist(string compid,string frdt,string todt)
         {
-            List<Del_Details> songLst = new List<Del_Details>();
+            List<Del_Details> deliveries = new List<Del_Details>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -43,7 +43,7 @@ namespace WebApplication2.Controllers
  da.Fill(ds, "tab");
                 foreach (System.Data.DataRow dr in ds.Tables["tab"].Rows)
                 {
-                    songLst.Add(new Del_Details()
+                    deliveries.Add(new Del_Details()
                     {
                         tno = dr["tno"].ToString(),
                     tdate=Convert.ToDateTime(dr["T_date"].ToString()).ToString("dd-MMM-yy"),
@@ -63,19 +63,19 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                songLst.Add(new Del_Details() {tno="" });
+                deliveries.Add(new Del_Details() {tno="" });
             }
             finally
             {
                 conn.Close();
             }
 
-            return songLst.ToList();
+            return deliveries.ToList();
         }
         [HttpGet]
         public IEnumerable<Del_Details> partydellist(string compid, string frdt, string todt,string pano)
         {
-            List<Del_Details> songLst = new List<Del_Details>();
+            List<Del_Details> deliveries = new List<Del_Details>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -106,7 +106,7 @@ namespace WebApplication2.Controllers
  da.Fill(ds, "tab");
                 foreach (System.Data.DataRow dr in ds.Tables["tab"].Rows)
                 {
-                    songLst.Add(new Del_Details()
+                    deliveries.Add(new Del_Details()
                     {
                         tno = dr["tno"].ToString(),
                         tdate = Convert.ToDateTime(dr["T_date"].ToString()).ToString("dd-MMM-yy"),
@@ -126,19 +126,19 @@ namespace WebApplication2.Controllers
             }
             catch (Exception ex)
             {
-                songLst.Add(new Del_Details() { tno = "" });
+                deliveries.Add(new Del_Details() { tno = "" });
             }
             finally
             {
                 conn.Close();
             }
 
-            return songLst.ToList();
+            return deliveries.ToList();
         }
         [HttpGet]
         public IEnumerable<Del_Details> deldet(string compid, string tno)
         {
-            List<Del_Details> songLst = new List<Del_Details>();
+            List<Del_Details> deliveries = new List<Del_Details>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -204,7 +204,7 @@ namespace WebApplication2.Controllers
                     {
                     }
                 }
-                    songLst.Add(new Del_Details()
+                    deliveries.Add(new Del_Details()
                     {
                         tno = dr["tno"].ToString(),
                         tdate = Convert.ToDateTime(dr["T_date"].ToString()).ToString("dd-MMM-yy"),
@@ -238,12 +238,12 @@ namespace WebApplication2.Controllers
                 conn.Close();
             }
             
-            return songLst.ToList();
+            return deliveries.ToList();
         }
         [HttpGet]
         public IEnumerable<Del_Details> deldeldeta(string compid, string tno)
         {
-            List<Del_Details> songLst = new List<Del_Details>();
+            List<Del_Details> result = new List<Del_Details>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -272,7 +272,7 @@ namespace WebApplication2.Controllers
             if (pyid == tno)
             {
 
-                songLst.Add(new Del_Details() { bhada = "Allready" });
+                result.Add(new Del_Details() { bhada = "Allready" });
             }
             else
             {
@@ -283,7 +283,7 @@ namespace WebApplication2.Controllers
                 cmd.ExecuteScalar();
                 cmd.CommandText = "Delete from item_ledger where tno=@tno and compid=@compid";
                 cmd.ExecuteScalar();
-                songLst.Add(new Del_Details() { bhada = "OK" });
+                result.Add(new Del_Details() { bhada = "OK" });
 
             }
             conn.Close();
@@ -292,12 +292,12 @@ namespace WebApplication2.Controllers
             {
                 conn.Close();
             }
-            return songLst.ToList();
+            return result.ToList();
         }
         [HttpGet]
         public IEnumerable<Myclass> paymentsellerpartysearch(string compid, string opano)
         {
-            List<Myclass> songLst = new List<Myclass>();
+            List<Myclass> parties = new List<Myclass>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -309,16 +309,16 @@ namespace WebApplication2.Controllers
                 conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
 
-                string pano = "Select sid  from item_ledger where pid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
+                string query = "Select sid  from item_ledger where pid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
 
                 
-                 da = new System.Data.SqlClient.SqlDataAdapter("SELECT * FROM party_master where  compid=@compid and (actype='Sale' or actype='Both') and PA_NO IN("+pano+") order by PA_NAME", conn);
+                 da = new System.Data.SqlClient.SqlDataAdapter("SELECT * FROM party_master where  compid=@compid and (actype='Sale' or actype='Both') and PA_NO IN("+query+") order by PA_NAME", conn);
                 da.SelectCommand.Parameters.AddWithValue("@opano", opano ?? "");
                 da.SelectCommand.Parameters.AddWithValue("@compid", compid ?? "");
                 da.Fill(ds, "tab");
                 foreach (System.Data.DataRow dr in ds.Tables["tab"].Rows)
                 {
-                    songLst.Add(new Myclass()
+                    parties.Add(new Myclass()
                     {
                         id = dr["PA_NO"].ToString(),
                         name = dr["PA_NAME"].ToString(),
@@ -330,12 +330,12 @@ namespace WebApplication2.Controllers
             catch
             {
             }
-            return songLst.ToList();
+            return parties.ToList();
         }
         [HttpGet]
         public IEnumerable<Myclass> paymentpurchasepartysearch(string compid, string opano)
         {
-            List<Myclass> songLst = new List<Myclass>();
+            List<Myclass> parties = new List<Myclass>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -347,16 +347,16 @@ namespace WebApplication2.Controllers
                 conn.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
                 cmd.Connection = conn;
 
-                string pano = "Select pid  from item_ledger where sid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
+                string query = "Select pid  from item_ledger where sid=@opano and compid=@compid  and tno NOT IN(select TNO from bill_payment where ono=item_ledger.ono)";
 
 
-                da = new System.Data.SqlClient.SqlDataAdapter("SELECT * FROM party_master where  compid=@compid and (actype='Purchase' or actype='Both') and PA_NO IN(" + pano + ") order by PA_NAME", conn);
+                da = new System.Data.SqlClient.SqlDataAdapter("SELECT * FROM party_master where  compid=@compid and (actype='Purchase' or actype='Both') and PA_NO IN(" + query + ") order by PA_NAME", conn);
                 da.SelectCommand.Parameters.AddWithValue("@opano", opano ?? "");
                 da.SelectCommand.Parameters.AddWithValue("@compid", compid ?? "");
                 da.Fill(ds, "tab");
                 foreach (System.Data.DataRow dr in ds.Tables["tab"].Rows)
                 {
-                    songLst.Add(new Myclass()
+                    parties.Add(new Myclass()
                     {
                         id = dr["PA_NO"].ToString(),
                         name = dr["PA_NAME"].ToString(),
@@ -368,12 +368,12 @@ namespace WebApplication2.Controllers
             catch
             {
             }
-            return songLst.ToList();
+            return parties.ToList();
         }
         [HttpGet]
         public IEnumerable<Orderdet> delpendingpaymentfetch(string compid, string opano, string pano)
         {
-            List<Orderdet> songLst = new List<Orderdet>();
+            List<Orderdet> pendingBills = new List<Orderdet>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -423,7 +423,7 @@ namespace WebApplication2.Controllers
                     }
                     string pa = "";
                     double amt3 = 0, famt = 0;
-                    songLst.Add(new Orderdet()
+                    pendingBills.Add(new Orderdet()
                     {
                         oid = dr["tno"].ToString(),
                         det = dr["billdt"].ToString(),
@@ -442,12 +442,12 @@ namespace WebApplication2.Controllers
             {
                 conn.Close();
             }
-            return songLst.ToList();
+            return pendingBills.ToList();
         }
         [HttpGet]
         public IEnumerable<Orderdet> delpendingpaymentfetch1(string compid, string opano, string pano)
         {
-            List<Orderdet> songLst = new List<Orderdet>();
+            List<Orderdet> pendingBills = new List<Orderdet>();
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
             System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter();
@@ -499,7 +499,7 @@ namespace WebApplication2.Controllers
                     }
                     string pa = "";
                     double amt3 = 0, famt = 0;
-                    songLst.Add(new Orderdet()
+                    pendingBills.Add(new Orderdet()
                     {
                         oid = dr["tno"].ToString(),
                         det = dr["billdt"].ToString(),
@@ -518,7 +518,7 @@ namespace WebApplication2.Controllers
             {
                 conn.Close();
             }
-            return songLst.ToList();
+            return pendingBills.ToList();
         }
     }
 }

@@ -42,10 +42,10 @@ namespace WebApplication2.Controllers
                 todt = todt.Replace("/", "");
                 todt = todt.Replace("-", "");
                 todt = todt.Replace(".", "");
-                string purchaser = "(SELECT PA_NAME FROM party_master where PA_NO=pr.pano and compid=@compid)";
-                string seller = "(SELECT PA_NAME FROM party_master where PA_NO=pr.opno and compid=@compid)";
+                string seller = "(SELECT PA_NAME FROM party_master where PA_NO=pr.pano and compid=@compid)";
+                string purchaser = "(SELECT PA_NAME FROM party_master where PA_NO=pr.opno and compid=@compid)";
                 string item = "(SELECT pname FROM itemmaster where PNO=il.pno and compid=@compid)";
-                adap = new SqlDataAdapter("SELECT pr.tdate, pr.tno, pr.pano, pr.opno,pr.bdt, pr.bno, pr.amount,  (" + purchaser + ") as Seller  FROM payment_register pr where pr.Tdate<=Convert(varchar,@todt,1) and pr.Tdate>=Convert(varchar,@frdt,1) and pr.compid=@compid and pr.opno=@sid", con);
+                adap = new SqlDataAdapter("SELECT pr.tdate, pr.tno, pr.pano, pr.opno,pr.bdt, pr.bno, pr.amount,  (" + seller + ") as Seller  FROM payment_register pr where pr.Tdate<=Convert(varchar,@todt,1) and pr.Tdate>=Convert(varchar,@frdt,1) and pr.compid=@compid and pr.opno=@sid", con);
                 adap.SelectCommand.Parameters.AddWithValue("@compid", compid ?? "");
                 adap.SelectCommand.Parameters.AddWithValue("@todt", todt);
                 adap.SelectCommand.Parameters.AddWithValue("@frdt", frdt);
@@ -154,8 +154,8 @@ namespace WebApplication2.Controllers
                 DateTime ymd;
                 TimeZoneInfo INDIAN_ZONE = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
                 ymd = TimeZoneInfo.ConvertTime(DateTime.Now, INDIAN_ZONE);
-                string purchaser = "(SELECT PA_NAME FROM party_master where PA_NO=pr.pano and compid=@compid)";
-                string seller = "(SELECT PA_NAME FROM party_master where PA_NO=pr.opno and compid=@compid)";
+                string seller = "(SELECT PA_NAME FROM party_master where PA_NO=pr.pano and compid=@compid)";
+                string purchaser = "(SELECT PA_NAME FROM party_master where PA_NO=pr.opno and compid=@compid)";
                 string item = "(SELECT pname FROM itemmaster where PNO=il.pno and compid=@compid)";
                 adap = new SqlDataAdapter("SELECT pr.*, il.pno, il.cr_qty, il.weight, il.netamt, il.bhada, il.bhadatype, (" + item + ") as Item, il.netamt, pr.remark  FROM payment_register pr, item_ledger il where il.compid=pr.compid and il.tno=pr.itno and pr.tno=@tno and pr.compid=@compid", con);
                 adap.SelectCommand.Parameters.AddWithValue("@compid", compid ?? "");
@@ -278,7 +278,6 @@ namespace WebApplication2.Controllers
 
                 }
 
-                string itno1 = itno;
                 int tno;
                     try
                     {
@@ -292,7 +291,7 @@ namespace WebApplication2.Controllers
 
                     }
                 ono = "";
-                cmd.Parameters.AddWithValue("@itno", itno1 ?? "");
+                cmd.Parameters.AddWithValue("@itno", itno ?? "");
                 cmd.Parameters.AddWithValue("@compid", compid ?? "");
                 try
                 {
@@ -361,7 +360,7 @@ namespace WebApplication2.Controllers
 
                 
                     cmd.CommandText = "insert into bill_payment values(@itno,@compid,@ono)";
-                    cmd.Parameters.AddWithValue("@itno", itno1 ?? "");
+                    cmd.Parameters.AddWithValue("@itno", itno ?? "");
                     cmd.Parameters.AddWithValue("@compid", compid ?? "");
                     cmd.Parameters.AddWithValue("@ono", ono);
                     cmd.ExecuteNonQuery();
@@ -450,7 +449,6 @@ namespace WebApplication2.Controllers
 
                 }
                
-                string itno1 = itno;
                 cmd.Parameters.AddWithValue("@itno", itno ?? "");
                 SqlTransaction tr = con.BeginTransaction();
                 cmd.Transaction = tr;
@@ -523,7 +521,7 @@ namespace WebApplication2.Controllers
 
 
                     cmd.CommandText = "insert into bill_payment values(@itno,@compid,@ono)";
-                    cmd.Parameters.AddWithValue("@itno", itno1 ?? "");
+                    cmd.Parameters.AddWithValue("@itno", itno ?? "");
                     cmd.Parameters.AddWithValue("@compid", compid ?? "");
                     cmd.Parameters.AddWithValue("@ono", ono);
                     cmd.ExecuteNonQuery();

@@ -565,24 +565,23 @@ namespace WebApplication2.Controllers
         [HttpGet]
         public IEnumerable<Prddet> guestproductdet(string id,string cid)
         {
-            List<Prddet> efg = new List<Prddet>();
-            SqlCommand by = new SqlCommand();
-            SqlConnection de = new SqlConnection();
+            List<Prddet> records = new List<Prddet>();
+            SqlCommand cmd = new SqlCommand();
+            SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
-            DataSet fz = new DataSet();
+            DataSet ds = new DataSet();
             int i = 0;
-            string pqr = id;
             Boolean updstatus = false;
             try
             {
 
                 updstatus = false;
 
-                de.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
-                by.Connection = de;
-                de.Open();
-                by.Parameters.AddWithValue("@id", id ?? "");
+                cmd.Connection = con;
+                con.Open();
+                cmd.Parameters.AddWithValue("@id", id ?? "");
 
                 int i1 = 0;
 
@@ -592,8 +591,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT Productname FROM Productmaster where pid=@id ";
-                    x1 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT Productname FROM Productmaster where pid=@id ";
+                    x1 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -606,8 +605,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT pcode FROM Productmaster where pid=@id ";
-                    x3 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT pcode FROM Productmaster where pid=@id ";
+                    x3 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -624,8 +623,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT qty FROM Productmaster where pid=@id";
-                    x5 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT qty FROM Productmaster where pid=@id";
+                    x5 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -638,8 +637,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT punit FROM Productmaster where pid=@id";
-                    x5 = x5 + " " + by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT punit FROM Productmaster where pid=@id";
+                    x5 = x5 + " " + cmd.ExecuteScalar().ToString();
 
 
                 }
@@ -654,8 +653,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT PDESCRIPTN FROM Productmaster where pid=@id ";
-                    x6 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT PDESCRIPTN FROM Productmaster where pid=@id ";
+                    x6 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -665,7 +664,7 @@ namespace WebApplication2.Controllers
 
               
 
-                efg.Add(new Prddet()
+                records.Add(new Prddet()
                 {
                     id = x3,
                     name = x1,
@@ -676,11 +675,11 @@ namespace WebApplication2.Controllers
 
                 for (int ia = 1; ia <= 10; ia++)
                 {
-                    string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Product/" + pqr + "/" + ia.ToString() + ".jpg";
+                    string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Product/" + id + "/" + ia.ToString() + ".jpg";
                     
                     if (checkimg(img))
                     {
-                        efg.Add(new Prddet()
+                        records.Add(new Prddet()
                         {
                             id = x3,
                             name = x1,
@@ -694,12 +693,12 @@ namespace WebApplication2.Controllers
                     }
                 }
 
-                de.Close();
+                con.Close();
 
             }
             catch (Exception ex)
             {
-                efg.Add(new Prddet()
+                records.Add(new Prddet()
                 {
                     name = Fault(ex),
                     id ="",
@@ -707,33 +706,32 @@ namespace WebApplication2.Controllers
             }
             finally
             {
-                de.Close();
+                con.Close();
             }
-            return efg.ToList();
+            return records.ToList();
         }
         [HttpGet]
         public IEnumerable<Prddet> regproductdet(string id, string cid,string uid)
         {
-            List<Prddet> efg = new List<Prddet>();
-            SqlCommand by = new SqlCommand();
-            SqlConnection de = new SqlConnection();
+            List<Prddet> records = new List<Prddet>();
+            SqlCommand cmd = new SqlCommand();
+            SqlConnection con = new SqlConnection();
             SqlDataAdapter da = new SqlDataAdapter();
-            DataSet fz = new DataSet();
+            DataSet ds = new DataSet();
             int i = 0;
-            string pqr = id;
             Boolean updstatus = false;
             try
             {
 
                 updstatus = false;
 
-                de.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
+                con.ConnectionString = ConfigurationManager.ConnectionStrings["storedb"].ConnectionString;
 
-                by.Connection = de;
-                de.Open();
-                by.Parameters.AddWithValue("@id", id ?? "");
-                by.Parameters.AddWithValue("@cid", cid ?? "");
-                by.Parameters.AddWithValue("@uid", uid ?? "");
+                cmd.Connection = con;
+                con.Open();
+                cmd.Parameters.AddWithValue("@id", id ?? "");
+                cmd.Parameters.AddWithValue("@cid", cid ?? "");
+                cmd.Parameters.AddWithValue("@uid", uid ?? "");
 
                 int i1 = 0;
 
@@ -743,8 +741,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT Productname FROM Productmaster where pid=@id ";
-                    x1 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT Productname FROM Productmaster where pid=@id ";
+                    x1 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -757,8 +755,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT pcode FROM Productmaster where pid=@id ";
-                    x3 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT pcode FROM Productmaster where pid=@id ";
+                    x3 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -773,8 +771,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT mrp FROM Productmaster where pid=@id ";
-                    x4 = Convert.ToDouble(by.ExecuteScalar().ToString());
+                    cmd.CommandText = "SELECT mrp FROM Productmaster where pid=@id ";
+                    x4 = Convert.ToDouble(cmd.ExecuteScalar().ToString());
 
                 }
                 catch
@@ -785,8 +783,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT disc FROM vendorCategory_master where cid=@cid and vid=@uid";
-                    userdisc = Convert.ToDouble(by.ExecuteScalar().ToString());
+                    cmd.CommandText = "SELECT disc FROM vendorCategory_master where cid=@cid and vid=@uid";
+                    userdisc = Convert.ToDouble(cmd.ExecuteScalar().ToString());
 
                 }
                 catch
@@ -801,8 +799,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT qty FROM Productmaster where pid=@id";
-                    qyt = Convert.ToInt32(by.ExecuteScalar().ToString());
+                    cmd.CommandText = "SELECT qty FROM Productmaster where pid=@id";
+                    qyt = Convert.ToInt32(cmd.ExecuteScalar().ToString());
 
                 }
                 catch
@@ -815,8 +813,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT punit FROM Productmaster where pid=@id";
-                    x5 = x5 + " " + by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT punit FROM Productmaster where pid=@id";
+                    x5 = x5 + " " + cmd.ExecuteScalar().ToString();
 
 
                 }
@@ -831,8 +829,8 @@ namespace WebApplication2.Controllers
                 try
                 {
 
-                    by.CommandText = "SELECT PDESCRIPTN FROM Productmaster where pid=@id ";
-                    x6 = by.ExecuteScalar().ToString();
+                    cmd.CommandText = "SELECT PDESCRIPTN FROM Productmaster where pid=@id ";
+                    x6 = cmd.ExecuteScalar().ToString();
 
                 }
                 catch
@@ -842,7 +840,7 @@ namespace WebApplication2.Controllers
 
               
 
-                efg.Add(new Prddet()
+                records.Add(new Prddet()
                 {
                     id = x3,
                     name = x1,
@@ -855,11 +853,11 @@ namespace WebApplication2.Controllers
 
                 for (int ia = 1; ia <= 10; ia++)
                 {
-                    string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Product/" + pqr + "/" + ia.ToString() + ".jpg";
+                    string img = ConfigurationManager.AppSettings["ImageServer"] + "images/Product/" + id + "/" + ia.ToString() + ".jpg";
 
                     if (checkimg(img))
                     {
-                        efg.Add(new Prddet()
+                        records.Add(new Prddet()
                         {
                             id = x3,
                             name = x1,
@@ -874,12 +872,12 @@ namespace WebApplication2.Controllers
                 }
 
 
-                de.Close();
+                con.Close();
 
             }
             catch (Exception ex)
             {
-                efg.Add(new Prddet()
+                records.Add(new Prddet()
                 {
                     name = Fault(ex),
                     id = "",
@@ -887,9 +885,9 @@ namespace WebApplication2.Controllers
             }
             finally
             {
-                de.Close();
+                con.Close();
             }
-            return efg.ToList();
+            return records.ToList();
         }
 
         public Boolean checkimg(string url)
@@ -925,7 +923,7 @@ namespace WebApplication2.Controllers
         {
             
             
-            List<Prddet> as1 = new List<Prddet>();
+            List<Prddet> records = new List<Prddet>();
 
             for (int ia = 1; ia <= 10; ia++)
             {
@@ -933,7 +931,7 @@ namespace WebApplication2.Controllers
 
                 if (checkimg(img))
                 {
-                    as1.Add(new Prddet()
+                    records.Add(new Prddet()
                     {
                         
                         imgurl = img,
@@ -942,7 +940,7 @@ namespace WebApplication2.Controllers
 
                 }
             }
-            return as1.ToList();
+            return records.ToList();
         }
 
     }

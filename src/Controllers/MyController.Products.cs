@@ -148,7 +148,6 @@ namespace WebApplication2.Controllers
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0;
-            string Str = id;
             try
             {
                 bool check = false;
@@ -162,7 +161,7 @@ namespace WebApplication2.Controllers
                 }
                 string sql = "SELECT * FROM Productmaster where category=@category  order by Productname  OFFSET " + cnt + " ROWS FETCH NEXT 6 ROWS ONLY";
                 da = new SqlDataAdapter(sql, con);
-                da.SelectCommand.Parameters.AddWithValue("@category", Str ?? "");
+                da.SelectCommand.Parameters.AddWithValue("@category", id ?? "");
 
                 i++;
                 da.Fill(ds, "tab" + i.ToString());
@@ -212,7 +211,6 @@ namespace WebApplication2.Controllers
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0;
-            string Str = id;
             try
             {
                 bool check = false;
@@ -241,7 +239,7 @@ namespace WebApplication2.Controllers
                 con.Close();
                 string sql = "SELECT * FROM Productmaster where category=@category  order by Productname  OFFSET " + cnt + " ROWS FETCH NEXT 6 ROWS ONLY";
                 da = new SqlDataAdapter(sql, con);
-                da.SelectCommand.Parameters.AddWithValue("@category", Str ?? "");
+                da.SelectCommand.Parameters.AddWithValue("@category", id ?? "");
                 i++;
                 da.Fill(ds, "tab" + i.ToString());
 
@@ -457,7 +455,6 @@ namespace WebApplication2.Controllers
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0;
-            string Str = id;
             try
             {
                 bool check = false;
@@ -479,7 +476,7 @@ namespace WebApplication2.Controllers
                 try
                 {
                     cmd.CommandText = "SELECT count(*) FROM Productmaster where category=@category ";
-                    cmd.Parameters.AddWithValue("@category", Str ?? "");
+                    cmd.Parameters.AddWithValue("@category", id ?? "");
                     cnt = Convert.ToInt32(cmd.ExecuteScalar());
 
                 }

@@ -239,7 +239,7 @@ namespace WebApplication2.Controllers
             List<Accdetails> li = new List<Accdetails>();
             SqlCommand myCommand = new SqlCommand();
             SqlConnection myConnection = new SqlConnection();
-            string ineno="1";
+            string partyno="1";
 
           myConnection.ConnectionString = ConfigurationManager.ConnectionStrings["Brokers"].ConnectionString;
 
@@ -251,14 +251,14 @@ namespace WebApplication2.Controllers
             {
 
                 myCommand.CommandText = "Select max(Convert(int,pa_no)) from party_master";
-                ineno = NextNumber(myCommand).ToString();
+                partyno = NextNumber(myCommand).ToString();
             }
             catch { throw; }
 
            
 
 
-            myCommand.CommandText = "insert into party_master (PA_NO,PA_NAME, CPA_ADDRESS, contactno, email, vatno,FSSAI, gstno, actype, offpa_no, compid) values('" + ineno + "',@a,@b,@c,@d,@E,@f,@g,@h,'',@i)";
+            myCommand.CommandText = "insert into party_master (PA_NO,PA_NAME, CPA_ADDRESS, contactno, email, vatno,FSSAI, gstno, actype, offpa_no, compid) values('" + partyno + "',@a,@b,@c,@d,@E,@f,@g,@h,'',@i)";
             myCommand.Parameters.AddWithValue("@a", accnm ?? "");
             myCommand.Parameters.AddWithValue("@b", accadd ?? "");
             myCommand.Parameters.AddWithValue("@c", mobno ?? "");

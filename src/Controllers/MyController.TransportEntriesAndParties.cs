@@ -73,9 +73,9 @@ namespace WebApplication2.Controllers
                 cn.Open();
                 string tno = "";
                 double paid = 0;
-                DateTime utcTime = DateTime.Now;
+                DateTime localTime = DateTime.Now;
                 TimeZoneInfo istZone = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
-                DateTime istTime = TimeZoneInfo.ConvertTime(utcTime, istZone);
+                DateTime istTime = TimeZoneInfo.ConvertTime(localTime, istZone);
                 string date = istTime.ToString("yyyyMMdd");
                 try
                 {
@@ -163,9 +163,9 @@ namespace WebApplication2.Controllers
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false; string tno="";double adv = 0;
-            DateTime utcTime = DateTime.Now;
+            DateTime localTime = DateTime.Now;
             TimeZoneInfo istZone = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
-            DateTime istTime = TimeZoneInfo.ConvertTime(utcTime, istZone);
+            DateTime istTime = TimeZoneInfo.ConvertTime(localTime, istZone);
             string date = istTime.ToString("yyyyMMdd");
             Order p = new Order();
             try {
@@ -254,9 +254,9 @@ namespace WebApplication2.Controllers
             SqlDataAdapter da = new SqlDataAdapter();
             DataSet ds = new DataSet();
             int i = 0; bool f = false; string tno = "";double adv=0;
-            DateTime utcTime = DateTime.Now;
+            DateTime localTime = DateTime.Now;
             TimeZoneInfo istZone = TimeZoneInfo.FindSystemTimeZoneById("India Standard Time");
-            DateTime istTime = TimeZoneInfo.ConvertTime(utcTime, istZone);
+            DateTime istTime = TimeZoneInfo.ConvertTime(localTime, istZone);
             string date = istTime.ToString("yyyyMMdd");
             Order p = new Order();
             try {
